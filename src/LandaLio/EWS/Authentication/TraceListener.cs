@@ -1,0 +1,6 @@
+namespace LandaLio.Authentication
+{
+    class TraceListener
+    {
+    }
+}
