@@ -731,6 +731,9 @@ namespace LandaLio
                         calError.SetError("Invalid field type specified", -4, "SetCustomField");
                         break;
                 }
+
+                if (cfd != null)
+                    retVal = true;
             }
             catch (Exception)
             {

@@ -494,28 +494,28 @@ namespace LandaLio
                         }
                         break;
                     case "Mail":
-                        mail.SetField((EmailMessage)ExchRecord, field, data);
+                        retval = mail.SetField((EmailMessage)ExchRecord, field, data);
                         if (!retval)
                         {
                             edError.SetError(mail.ErrorObj);
                         }
                         break;
                     case "Event":
-                        events.SetField((Appointment)ExchRecord, field, data);
+                        retval = events.SetField((Appointment)ExchRecord, field, data);
                         if (!retval)
                         {
                             edError.SetError(events.ErrorObj);
                         }
                         break;
                     case "Task":
-                        tasks.SetField((Task)ExchRecord, field, data);
+                        retval = tasks.SetField((Task)ExchRecord, field, data);
                         if (!retval)
                         {
                             edError.SetError(tasks.ErrorObj);
                         }
                         break;
                     case "Note":
-                        notes.SetField((EmailMessage)ExchRecord, field, data);
+                        retval = notes.SetField((EmailMessage)ExchRecord, field, data);
                         if (!retval)
                         {
                             edError.SetError(notes.ErrorObj);

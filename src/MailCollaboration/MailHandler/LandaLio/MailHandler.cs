@@ -1640,6 +1640,9 @@ namespace LandaLio
                         this.mailError.SetError("Invalid field type specified", (int)ReturnCode.InvalidParameter, "SetCustomField");
                         break;
                 }
+
+                if (EPD != null)
+                    returnVal = true;
             }
             catch (Exception)
             {

@@ -1,0 +1,157 @@
+using System;
+using LandaLio;
+using Xunit;
+
+namespace LandaLio.Tests
+{
+    //Jobs 2 to 7: records of each type are created, saved, opened again and read back
+    public class RecordTests
+    {
+        //Sets the fields, saves, and opens the saved record in a fresh ExchangeDirect
+        private static ExchangeDirect SaveAndReopen(string address, ExchangeDirect exchange, string saveParam, params string[] fields)
+        {
+            for (int i = 0; i < fields.Length; i += 2)
+            {
+                Assert.True(exchange.SetField(fields[i], fields[i + 1]), exchange.GetLastError());
+            }
+            string id = exchange.SaveRecord(saveParam);
+            Assert.NotEqual("!!ERROR!!", id);
+            ExchangeDirect reopened = ConnectTests.Connect(address);
+            Assert.Equal("0", reopened.OpenRecord(id));
+            Assert.Equal(id, reopened.GetField("Entry ID"));
+            return reopened;
+        }
+
+        [Fact]
+        public void ContactKeepsPlainIndexedAndExtendedFields()
+        {
+            string address = ConnectTests.NewAddress("jane");
+            ExchangeDirect exchange = ConnectTests.Connect(address);
+            Assert.True(exchange.NewRecord("Contact"));
+            ExchangeDirect reopened = SaveAndReopen(address, exchange, "", "First Name", "John", "Last Name", "Smith",
+                "Business Address City", "Springfield", "Business Phone", "555-0100", "Email", "john@example.com", "Billing Information", "Account 42");
+            Assert.Equal("IPM.Contact", reopened.GetField("Message Class"));
+            Assert.Equal("John", reopened.GetField("First Name"));
+            Assert.True(reopened.VerifyFieldData("Last Name", "Smith"));
+            Assert.True(reopened.VerifyFieldData("Business Address City", "Springfield"));
+            Assert.Equal("555-0100", reopened.GetField("Business Phone"));
+            Assert.Equal("john@example.com", reopened.GetField("Email"));
+            Assert.Equal("Account 42", reopened.GetField("Billing Information"));
+            Assert.False(reopened.VerifyFieldData("First Name", "Jim"));
+
+
+            //Saving an opened contact updates it in place
+            string id = reopened.GetField("Entry ID");
+            Assert.True(reopened.SetField("Job Title", "Engineer"));
+            Assert.Equal(id, reopened.SaveRecord(""));
+            ExchangeDirect again = ConnectTests.Connect(address);
+            Assert.Equal("0", again.OpenRecord(id));
+            Assert.Equal("Engineer", again.GetField("Job Title"));
+        }
+
+        [Fact]
+        public void MailKeptAsDraft()
+        {
+            string address = ConnectTests.NewAddress("jane");
+            ExchangeDirect exchange = ConnectTests.Connect(address);
+            Assert.True(exchange.NewRecord("Mail"));
+            ExchangeDirect reopened = SaveAndReopen(address, exchange, "DontSend", "Subject", "Quarterly report", "To", "boss@example.com",
+                "Body", "Numbers attached", "Importance", "High", "Billing Information", "Project X");
+            Assert.Equal("Quarterly report", reopened.GetField("Subject"));
+            Assert.True(reopened.VerifyFieldData("To", "boss@example.com"));
+            Assert.Equal("Numbers attached", reopened.GetField("Body"));
+            Assert.Equal("High", reopened.GetField("Importance"));
+            Assert.Equal("Project X", reopened.GetField("Billing Information"));
+            Assert.NotEqual("!!ERROR!!", reopened.OpenFolder("/Drafts"));
+            Assert.Equal(1, reopened.GetRecordCount());
+        }
+
+        [Fact]
+        public void CalendarEvent()
+        {
+            string address = ConnectTests.NewAddress("jane");
+            ExchangeDirect exchange = ConnectTests.Connect(address);
+            Assert.True(exchange.NewRecord("Event"));
+            ExchangeDirect reopened = SaveAndReopen(address, exchange, "", "Subject", "Planning", "Location", "Room 1",
+                "Start", "2026-12-11 10:00:00", "End", "2026-12-11 11:30:00", "Billing Information", "Dept 7");
+            Assert.Equal("IPM.Appointment", reopened.GetField("Message Class"));
+            Assert.Equal("Planning", reopened.GetField("Subject"));
+            Assert.True(reopened.VerifyFieldData("Location", "Room 1"));
+            Assert.Equal(new DateTime(2026, 12, 11, 10, 0, 0).ToString(), reopened.GetField("Start"));
+            Assert.Equal(TimeSpan.FromMinutes(90).ToString(), reopened.GetField("Duration"));
+            Assert.Equal("Dept 7", reopened.GetField("Billing Information"));
+            Assert.Equal("NonMeeting", reopened.GetField("Meeting Status"));
+        }
+
+        [Fact]
+        public void TaskRecord()
+        {
+            string address = ConnectTests.NewAddress("jane");
+            ExchangeDirect exchange = ConnectTests.Connect(address);
+            Assert.True(exchange.NewRecord("Task"));
+            ExchangeDirect reopened = SaveAndReopen(address, exchange, "", "Subject", "Write tests", "Status", "in progress",
+                "Due Date", "2026-12-24", "% Complete", "50", "Billing Information", "Sprint 3");
+            Assert.Equal("IPM.Task", reopened.GetField("Message Class"));
+            Assert.Equal("Write tests", reopened.GetField("Subject"));
+            Assert.True(reopened.VerifyFieldData("Status", "In Progress"));
+            Assert.Equal(new DateTime(2026, 12, 24).ToString(), reopened.GetField("Due Date"));
+            Assert.Equal("50", reopened.GetField("% Complete"));
+            Assert.Equal("Sprint 3", reopened.GetField("Billing Information"));
+            Assert.Equal(address, reopened.GetField("Owner"));
+        }
+
+        [Fact]
+        public void StickyNoteInTheNotesFolder()
+        {
+            string address = ConnectTests.NewAddress("jane");
+            ExchangeDirect exchange = ConnectTests.Connect(address);
+            Assert.NotEqual("!!ERROR!!", exchange.OpenFolder("/Notes"));
+            Assert.True(exchange.NewRecord(""));
+            ExchangeDirect reopened = SaveAndReopen(address, exchange, "", "Subject", "Call back", "Body", "Call Bob at 3", "Color", "green");
+            Assert.Equal("IPM.StickyNote", reopened.GetField("Message Class"));
+            Assert.Equal("Call back", reopened.GetField("Subject"));
+            Assert.True(reopened.VerifyFieldData("Body", "Call Bob at 3"));
+            Assert.Equal("1", reopened.GetField("Color"));
+            Assert.Equal("200", reopened.GetField("Width"));
+            Assert.NotEqual("!!ERROR!!", reopened.OpenFolder("/Notes"));
+            Assert.Equal(1, reopened.GetRecordCount());
+        }
+
+        [Theory]
+        [InlineData("Contact")]
+        [InlineData("Mail")]
+        [InlineData("Event")]
+        [InlineData("Task")]
+        [InlineData("Note")]
+        public void UnknownFieldReportsItsCode(string type)
+        {
+            ExchangeDirect exchange = ConnectTests.Connect(ConnectTests.NewAddress("jane"));
+            Assert.True(exchange.NewRecord(type));
+            Assert.False(exchange.SetField("No Such Field", "x"));
+            Assert.Contains("CODE: -1022", exchange.GetLastError());
+            Assert.Equal("!!ERROR!!", exchange.GetField("No Such Field"));
+            Assert.Contains("CODE: -1022", exchange.GetLastError());
+        }
+
+        [Theory]
+        [InlineData("Contact", "")]
+        [InlineData("Mail", "DontSend")]
+        [InlineData("Event", "")]
+        [InlineData("Task", "")]
+        [InlineData("Note", "")]
+        public void CustomFieldsRoundTrip(string type, string saveParam)
+        {
+            ExchangeDirect exchange = ConnectTests.Connect(ConnectTests.NewAddress("jane"));
+            Assert.True(exchange.NewRecord(type));
+            Assert.True(exchange.CreateCustomField("Project", "text"), exchange.GetLastError());
+            Assert.True(exchange.SetCustomFieldData("Project", "Apollo", "text"), exchange.GetLastError());
+            Assert.True(exchange.SetCustomFieldData("Hours", "42", "integer"), exchange.GetLastError());
+            Assert.False(exchange.SetCustomFieldData("Hours", "42", "no such type"));
+            Assert.Contains("CODE: -4", exchange.GetLastError());
+            Assert.NotEqual("!!ERROR!!", exchange.SaveRecord(saveParam));
+            Assert.Equal("Apollo", exchange.GetCustomFieldData("Project", "text"));
+            Assert.Equal("42", exchange.GetCustomFieldData("Hours", "integer"));
+            Assert.Equal("", exchange.GetCustomFieldData("Missing", "text"));
+        }
+    }
+}
