@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using LandaLio;
+using Xunit;
+
+namespace LandaLio.Tests
+{
+    //Jobs 8 to 12 and 20: folders, walking folders and records, moving and deleting
+    public class FolderTests
+    {
+        private static string SaveContact(ExchangeDirect exchange, string lastName, string sensitivity = "normal")
+        {
+            Assert.True(exchange.NewRecord("Contact"));
+            Assert.True(exchange.SetField("Last Name", lastName));
+            Assert.True(exchange.SetField("Sensitivity", sensitivity));
+            string id = exchange.SaveRecord("");
+            Assert.NotEqual("!!ERROR!!", id);
+            return id;
+        }
+
+        [Fact]
+        public void OpenFolderByPathOrTopLevelName()
+        {
+            ExchangeDirect exchange = ConnectTests.Connect(ConnectTests.NewAddress("jane"));
+            string inboxId = exchange.OpenFolder("/Inbox");
+            Assert.Equal(inboxId, exchange.GetFolderID());
+            Assert.True(exchange.NewFolder("Sub", "mail"));
+            Assert.False(exchange.NewFolder("Sub", "mail"));
+
+            string subId = exchange.OpenFolder("/Inbox/Sub");
+            Assert.NotEqual("!!ERROR!!", subId);
+            Assert.NotEqual(inboxId, subId);
+            Assert.Equal("Sub", exchange.GetCurrentFolderName());
+            Assert.Equal(subId, exchange.GetFolderID());
+            Assert.Equal("Mail", exchange.GetFolderType());
+
+            string calendarId = exchange.OpenFolder("Calendar");
+            Assert.Equal(calendarId, exchange.GetFolderID());
+            Assert.Equal("Calendar", exchange.GetCurrentFolderName());
+            Assert.Equal("Calendar", exchange.GetFolderType());
+            Assert.Equal("SentItems", exchange.GetDefaultFolderName("sent mail"));
+            Assert.Equal("!!ERROR!!", exchange.GetDefaultFolderName("attic"));
+
+            Assert.Equal("!!ERROR!!", exchange.OpenFolder("/Attic"));
+            Assert.Contains("CODE: -15012", exchange.GetLastError());
+        }
+
+        [Fact]
+        public void WalkingSubfoldersListsFullPathsThenEnd()
+        {
+            ExchangeDirect exchange = ConnectTests.Connect(ConnectTests.NewAddress("jane"));
+            exchange.OpenFolder("/Inbox");
+            Assert.True(exchange.NewFolder("Todo", "task"));
+
+            List<string> paths = new List<string>();
+            Dictionary<string, string> types = new Dictionary<string, string>();
+            for (string path = exchange.GetFirstFolder(); path != "End"; path = exchange.GetNextFolder())
+            {
+                Assert.NotEqual("!!ERROR!!", path);
+                paths.Add(path);
+                types[path] = exchange.GetFolderType();
+            }
+            Assert.Equal(new[] { "/Inbox", "/Inbox/Todo", "/Outbox", "/Sent Items", "/Deleted Items", "/Drafts", "/Calendar", "/Contacts",
+                "/Tasks", "/Notes", "/Journal", "/Junk Email", "/Sync Issues", "/Sync Issues/Conflicts", "/Sync Issues/Local Failures",
+                "/Sync Issues/Server Failures" }, paths);
+            Assert.Equal("Tasks", types["/Inbox/Todo"]);
+            Assert.Equal("Contacts", types["/Contacts"]);
+            Assert.Equal("Notes", types["/Notes"]);
+        }
+
+        [Fact]
+        public void WalkingRecordsPagesThroughEveryRecordOnce()
+        {
+            ExchangeDirect exchange = ConnectTests.Connect(ConnectTests.NewAddress("jane"));
+            for (int i = 0; i < 150; i++)
+            {
+                SaveContact(exchange, "Contact " + i);
+            }
+            exchange.OpenFolder("/Contacts");
+            HashSet<string> ids = new HashSet<string>();
+            for (string id = exchange.GetFirstRecord(); id != "End"; id = exchange.GetNextRecord())
+            {
+                Assert.NotEqual("!!ERROR!!", id);
+                Assert.True(ids.Add(id));
+                Assert.Equal("IPM.Contact", exchange.GetField("Message Class"));
+            }
+            Assert.Equal(150, ids.Count);
+            Assert.Equal(150, exchange.GetRecordCount());
+            Assert.Equal("End", exchange.GetNextRecord());
+
+            Assert.True(exchange.FilterByLastModified(DateTime.Now.AddMinutes(5).ToString("yyyy-MM-dd HH:mm:ss")));
+            Assert.Equal("End", exchange.GetFirstRecord());
+            Assert.Equal(0, exchange.GetRecordCount());
+            Assert.True(exchange.FilterByLastModified(DateTime.Now.AddMinutes(-5).ToString("yyyy-MM-dd HH:mm:ss")));
+            Assert.Equal(150, exchange.GetRecordCount());
+
+            Assert.False(exchange.FilterByFilterString("[Last Name] = 'Smith'"));
+            Assert.Contains("CODE: -15006", exchange.GetLastError());
+            Assert.Equal("!!ERROR!!", exchange.GetFirstRootFolder());
+            Assert.Contains("CODE: -15006", exchange.GetLastError());
+            Assert.Equal("!!ERROR!!", exchange.GetNextRootFolder());
+            Assert.Contains("CODE: -15006", exchange.GetLastError());
+        }
+
+        [Fact]
+        public void MoveRecordGivesItANewIdInTheTargetFolder()
+        {
+            ExchangeDirect exchange = ConnectTests.Connect(ConnectTests.NewAddress("jane"));
+            exchange.OpenFolder("/Inbox");
+            Assert.True(exchange.NewFolder("Sub", "contact"));
+            string id = SaveContact(exchange, "Mover");
+            Assert.Equal("0", exchange.OpenRecord(id));
+
+            string movedId = exchange.MoveRecord("Inbox/Sub");
+            Assert.NotEqual("!!ERROR!!", movedId);
+            Assert.NotEqual(id, movedId);
+            Assert.Equal("!!ERROR!!", exchange.OpenRecord(id));
+            exchange.OpenFolder("/Inbox/Sub");
+            Assert.Equal(movedId, exchange.GetFirstRecord());
+            Assert.Equal("Mover", exchange.GetField("Last Name"));
+            exchange.OpenFolder("/Contacts");
+            Assert.Equal(0, exchange.GetRecordCount());
+        }
+
+        [Fact]
+        public void DeleteSoftlyToDeletedItemsOrHardlyForGood()
+        {
+            ExchangeDirect exchange = ConnectTests.Connect(ConnectTests.NewAddress("jane"));
+            string soft = SaveContact(exchange, "Soft");
+            string hard = SaveContact(exchange, "Hard");
+            string current = SaveContact(exchange, "Current");
+
+            Assert.True(exchange.DeleteRecord(soft, false));
+            Assert.True(exchange.DeleteRecord(hard, true));
+            Assert.Equal("!!ERROR!!", exchange.OpenRecord(hard));
+            Assert.False(exchange.DeleteRecord(hard, true));
+            Assert.Equal("0", exchange.OpenRecord(current));
+            Assert.True(exchange.DeleteCurrentRecord(false));
+
+            exchange.OpenFolder("/Contacts");
+            Assert.Equal(0, exchange.GetRecordCount());
+            exchange.OpenFolder("/Deleted Items");
+            Assert.Equal(2, exchange.GetRecordCount());
+            Assert.NotEqual("End", exchange.GetFirstRecord());
+            Assert.Equal("Soft", exchange.GetField("Last Name"));
+
+            Assert.True(exchange.EmptyAllDeletedItems());
+            exchange.OpenFolder("/Deleted Items");
+            Assert.Equal(0, exchange.GetRecordCount());
+        }
+
+        [Fact]
+        public void DeleteAllRecordsCanKeepPrivateContacts()
+        {
+            ExchangeDirect exchange = ConnectTests.Connect(ConnectTests.NewAddress("jane"));
+            SaveContact(exchange, "Public one");
+            SaveContact(exchange, "Secret", "private");
+            SaveContact(exchange, "Public two");
+            exchange.OpenFolder("/Contacts");
+
+            Assert.True(exchange.DeleteAllRecords(true, false));
+            exchange.OpenFolder("/Contacts");
+            Assert.Equal(1, exchange.GetRecordCount());
+            exchange.GetFirstRecord();
+            Assert.Equal("Secret", exchange.GetField("Last Name"));
+
+            Assert.True(exchange.DeleteAllRecords(false, false));
+            exchange.OpenFolder("/Contacts");
+            Assert.Equal(0, exchange.GetRecordCount());
+        }
+    }
+}
