@@ -37,6 +37,19 @@ class Program
         Console.WriteLine("First Name: " + exchange.GetField("First Name"));
         Console.WriteLine("Email: " + exchange.GetField("Email"));
 
+        //A draft mail, exported as .eml: the Windows path names a file of that name in the working directory
+        exchange.NewRecord("Mail");
+        exchange.SetField("To", "john.smith@example.com");
+        exchange.SetField("Subject", "Welcome");
+        exchange.SetField("Body", "Hello John");
+        exchange.OpenRecord(exchange.SaveRecord("DontSend"));
+        if (!exchange.SaveRecordAsMsg(@"C:\example.eml"))
+        {
+            Console.WriteLine(exchange.GetLastError());
+            return 1;
+        }
+        Console.WriteLine("Saved the draft as C:\\example.eml, subject: " + exchange.GetField("Subject"));
+
         for (string folder = exchange.GetFirstFolder(); folder != "End"; folder = exchange.GetNextFolder())
         {
             if (folder == "!!ERROR!!")
