@@ -94,7 +94,7 @@ namespace Microsoft.Exchange.WebServices.Data
             Address = smtpAddress;
         }
 
-        public string Address { get; private set; }
+        internal string Address { get; private set; }
     }
 
     public sealed class EmailAddressCollection : ComplexPropertyCollection<EmailAddress>
@@ -202,13 +202,11 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public sealed class MimeContent
     {
-        internal MimeContent(string characterSet, byte[] content)
+        internal MimeContent(byte[] content)
         {
-            CharacterSet = characterSet;
             Content = content;
         }
 
-        public string CharacterSet { get; private set; }
         public byte[] Content { get; private set; }
     }
 
@@ -287,7 +285,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public abstract class Attachment : IServerCopy
     {
-        public string Id { get; internal set; }
+        internal string Id { get; set; }
         public string Name { get; set; }
         public string ContentId { get; set; }
         public int Size { get; internal set; }
@@ -301,7 +299,7 @@ namespace Microsoft.Exchange.WebServices.Data
     public sealed class FileAttachment : Attachment
     {
         public byte[] Content { get; internal set; }
-        public bool IsContactPhoto { get; internal set; }
+        internal bool IsContactPhoto { get; set; }
 
         //Reads the attachment's content from the server's copy of its item
         public void Load()
@@ -384,8 +382,8 @@ namespace Microsoft.Exchange.WebServices.Data
             Mailbox = mailbox;
         }
 
-        public WellKnownFolderName? FolderName { get; private set; }
-        public Mailbox Mailbox { get; private set; }
+        internal WellKnownFolderName? FolderName { get; private set; }
+        internal Mailbox Mailbox { get; private set; }
 
         public static implicit operator FolderId(WellKnownFolderName folderName)
         {
@@ -397,12 +395,10 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public ImpersonatedUserId(ConnectingIdType idType, string id)
         {
-            IdType = idType;
             Id = id;
         }
 
-        public ConnectingIdType IdType { get; private set; }
-        public string Id { get; private set; }
+        internal string Id { get; private set; }
     }
 
     public sealed class UserId

@@ -4,12 +4,12 @@ using System;
 
 namespace Microsoft.Exchange.WebServices.Data
 {
-    public enum ExchangeVersion { Exchange2007_SP1, Exchange2010, Exchange2010_SP1, Exchange2010_SP2, Exchange2013, Exchange2013_SP1 }
+    public enum ExchangeVersion { Exchange2010, Exchange2013, Exchange2013_SP1 }
 
     [Flags]
-    public enum TraceFlags : long { None = 0, EwsRequest = 1, EwsResponse = 2, AutodiscoverRequest = 4, AutodiscoverResponse = 8, All = long.MaxValue }
+    public enum TraceFlags : long { None = 0, All = long.MaxValue }
 
-    public enum ConnectingIdType { PrincipalName, SID, SmtpAddress }
+    public enum ConnectingIdType { SmtpAddress }
 
     public enum WellKnownFolderName
     {
@@ -29,23 +29,23 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public enum MapiPropertyType { String, Integer, Long, Short, Boolean, Double, Currency, SystemTime }
 
-    public enum DefaultExtendedPropertySet { Meeting, Appointment, Common, PublicStrings, Address, InternetHeaders, CalendarAssistant, UnifiedMessaging, Task }
+    public enum DefaultExtendedPropertySet { PublicStrings }
 
-    public enum DeleteMode { HardDelete, SoftDelete, MoveToDeletedItems }
+    public enum DeleteMode { HardDelete, MoveToDeletedItems }
 
-    public enum ConflictResolutionMode { NeverOverwrite, AutoResolve, AlwaysOverwrite }
+    public enum ConflictResolutionMode { AlwaysOverwrite }
 
-    public enum SendInvitationsMode { SendToNone, SendOnlyToAll, SendToAllAndSaveCopy }
+    public enum SendInvitationsMode { SendToNone, SendToAllAndSaveCopy }
 
-    public enum SendInvitationsOrCancellationsMode { SendToNone, SendOnlyToAll, SendOnlyToChanged, SendToAllAndSaveCopy, SendToChangedAndSaveCopy }
+    public enum SendInvitationsOrCancellationsMode { SendToNone, SendToAllAndSaveCopy }
 
-    public enum SendCancellationsMode { SendToNone, SendOnlyToAll, SendToAllAndSaveCopy }
+    public enum SendCancellationsMode { SendToNone }
 
-    public enum AffectedTaskOccurrence { AllOccurrences, SpecifiedOccurrenceOnly }
+    public enum AffectedTaskOccurrence { AllOccurrences }
 
-    public enum MeetingResponseType { Unknown, Organizer, Tentative, Accept, Decline, NoResponseReceived }
+    public enum MeetingResponseType { Unknown, Tentative, Accept, Decline }
 
-    public enum LegacyFreeBusyStatus { Free, Tentative, Busy, OOF, WorkingElsewhere, NoData }
+    public enum LegacyFreeBusyStatus { Free, Tentative, Busy, OOF, NoData }
 
     public enum TaskStatus { NotStarted, InProgress, Completed, WaitingOnOthers, Deferred }
 
@@ -53,13 +53,13 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public enum StandardUser { Default, Anonymous }
 
-    public enum PermissionScope { None, Owned, All }
+    public enum PermissionScope { None, All }
 
-    public enum FolderPermissionReadAccess { None, TimeOnly, TimeAndSubjectAndLocation, FullDetails }
+    public enum FolderPermissionReadAccess { None, FullDetails }
 
-    public enum ResolveNameSearchLocation { DirectoryOnly, DirectoryThenContacts, ContactsOnly, ContactsThenDirectory }
+    public enum ResolveNameSearchLocation { ContactsOnly }
 
-    public enum ServiceResult { Success, Warning, Error }
+    public enum ServiceResult { Success, Error }
 
     public enum PhysicalAddressKey { Business, Home, Other }
 
@@ -67,12 +67,12 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public enum EmailAddressKey { EmailAddress1, EmailAddress2, EmailAddress3 }
 
-    public enum ImAddressKey { ImAddress1, ImAddress2, ImAddress3 }
+    public enum ImAddressKey { ImAddress1 }
 
     public enum PhoneNumberKey
     {
         AssistantPhone, BusinessFax, BusinessPhone, BusinessPhone2, Callback, CarPhone, CompanyMainPhone, HomeFax, HomePhone,
-        HomePhone2, Isdn, MobilePhone, OtherFax, OtherTelephone, Pager, PrimaryPhone, RadioPhone, Telex, TtyTddPhone
+        HomePhone2, MobilePhone, OtherFax, OtherTelephone, Pager, PrimaryPhone, RadioPhone, Telex, TtyTddPhone
     }
 
     //Thrown by the client side: a call that cannot be made on the object as it is

@@ -54,7 +54,7 @@ namespace Microsoft.Exchange.WebServices.Data
             using (MemoryStream stream = new MemoryStream())
             {
                 Message(item).WriteTo(stream);
-                return new MimeContent("UTF-8", stream.ToArray());
+                return new MimeContent(stream.ToArray());
             }
         }
 

@@ -60,12 +60,12 @@ namespace Microsoft.Exchange.WebServices.Data
             MapiType = mapiType;
         }
 
-        public int? Tag { get; private set; }
-        public int? Id { get; private set; }
+        private int? Tag { get; set; }
+        private int? Id { get; set; }
         public string Name { get; private set; }
-        public Guid? PropertySetId { get; private set; }
-        public DefaultExtendedPropertySet? PropertySet { get; private set; }
-        public MapiPropertyType MapiType { get; private set; }
+        private Guid? PropertySetId { get; set; }
+        private DefaultExtendedPropertySet? PropertySet { get; set; }
+        private MapiPropertyType MapiType { get; set; }
 
         internal override object ValueOf(ServiceObject owner)
         {
@@ -140,9 +140,9 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         private readonly List<PropertyDefinitionBase> properties;
 
+        //The stand-in hands out all of an item's properties, whatever the base set
         public PropertySet(BasePropertySet basePropertySet, params PropertyDefinitionBase[] additionalProperties)
         {
-            BasePropertySet = basePropertySet;
             properties = new List<PropertyDefinitionBase>(additionalProperties);
         }
 
@@ -151,7 +151,6 @@ namespace Microsoft.Exchange.WebServices.Data
         {
         }
 
-        public BasePropertySet BasePropertySet { get; private set; }
         public BodyType? RequestedBodyType { get; set; }
 
         public void Add(PropertyDefinitionBase property)

@@ -15,7 +15,7 @@ namespace Microsoft.Exchange.WebServices.Data
             PageSize = pageSize;
         }
 
-        public int PageSize { get; set; }
+        internal int PageSize { get; private set; }
         public int Offset { get; set; }
         public PropertySet PropertySet { get; set; }
     }
@@ -27,7 +27,7 @@ namespace Microsoft.Exchange.WebServices.Data
             PageSize = pageSize;
         }
 
-        public int PageSize { get; set; }
+        internal int PageSize { get; private set; }
         public int Offset { get; set; }
         public FolderTraversal Traversal { get; set; }
         public PropertySet PropertySet { get; set; }
@@ -50,11 +50,6 @@ namespace Microsoft.Exchange.WebServices.Data
         internal Collection<T> Page { get; private set; }
         public int TotalCount { get; private set; }
         public int? NextPageOffset { get; private set; }
-
-        public bool MoreAvailable
-        {
-            get { return NextPageOffset != null; }
-        }
 
         public IEnumerator<T> GetEnumerator()
         {
@@ -91,12 +86,28 @@ namespace Microsoft.Exchange.WebServices.Data
         }
     }
 
+    //A filter comparing a property of each candidate with a value
     public abstract class SearchFilter
     {
-        internal abstract bool Matches(ServiceObject candidate);
+        private readonly PropertyDefinitionBase property;
+        private readonly object value;
+        private readonly Func<int, bool> accepts;
+
+        private SearchFilter(PropertyDefinitionBase property, object value, Func<int, bool> accepts)
+        {
+            this.property = property;
+            this.value = value;
+            this.accepts = accepts;
+        }
+
+        internal bool Matches(ServiceObject candidate)
+        {
+            int? order = Compare(property.ValueOf(candidate), value);
+            return order != null && accepts(order.Value);
+        }
 
         //Compares a stored value with the filter's: strings without regard to case, other values by their order
-        internal static int? Compare(object stored, object value)
+        private static int? Compare(object stored, object value)
         {
             if (stored == null || value == null)
             {
@@ -112,35 +123,15 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public sealed class IsEqualTo : SearchFilter
         {
-            private readonly PropertyDefinitionBase property;
-            private readonly object value;
-
-            public IsEqualTo(PropertyDefinitionBase propertyDefinition, object value)
+            public IsEqualTo(PropertyDefinitionBase propertyDefinition, object value) : base(propertyDefinition, value, order => order == 0)
             {
-                property = propertyDefinition;
-                this.value = value;
-            }
-
-            internal override bool Matches(ServiceObject candidate)
-            {
-                return Compare(property.ValueOf(candidate), value) == 0;
             }
         }
 
         public sealed class IsGreaterThanOrEqualTo : SearchFilter
         {
-            private readonly PropertyDefinitionBase property;
-            private readonly object value;
-
-            public IsGreaterThanOrEqualTo(PropertyDefinitionBase propertyDefinition, object value)
+            public IsGreaterThanOrEqualTo(PropertyDefinitionBase propertyDefinition, object value) : base(propertyDefinition, value, order => order >= 0)
             {
-                property = propertyDefinition;
-                this.value = value;
-            }
-
-            internal override bool Matches(ServiceObject candidate)
-            {
-                return Compare(property.ValueOf(candidate), value) >= 0;
             }
         }
     }
@@ -183,16 +174,16 @@ namespace Microsoft.Exchange.WebServices.Data
     //The members of a distribution list
     public sealed class ExpandGroupResults
     {
+        private readonly List<EmailAddress> members;
+
         internal ExpandGroupResults(IEnumerable<EmailAddress> members)
         {
-            Members = members.ToList();
+            this.members = members.ToList();
         }
-
-        internal List<EmailAddress> Members { get; private set; }
 
         public int Count
         {
-            get { return Members.Count; }
+            get { return members.Count; }
         }
     }
 
@@ -203,15 +194,10 @@ namespace Microsoft.Exchange.WebServices.Data
             ErrorMessage = errorMessage;
         }
 
-        public ServiceResult Result
-        {
-            get { return ErrorMessage == null ? ServiceResult.Success : ServiceResult.Error; }
-        }
-
-        public string ErrorMessage { get; private set; }
+        internal string ErrorMessage { get; private set; }
     }
 
-    public sealed class ServiceResponseCollection<TResponse> : IEnumerable<TResponse> where TResponse : ServiceResponse
+    public sealed class ServiceResponseCollection<TResponse> where TResponse : ServiceResponse
     {
         private readonly List<TResponse> responses;
 
@@ -222,17 +208,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public ServiceResult OverallResult
         {
-            get { return responses.All(r => r.Result == ServiceResult.Success) ? ServiceResult.Success : ServiceResult.Error; }
-        }
-
-        public IEnumerator<TResponse> GetEnumerator()
-        {
-            return responses.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
+            get { return responses.All(r => r.ErrorMessage == null) ? ServiceResult.Success : ServiceResult.Error; }
         }
     }
 }

@@ -26,6 +26,19 @@ namespace LandaLio.Tests
             return exchange;
         }
 
+        //A new record of the type with the fields (name, value, name, value...) set, saved; returns its id
+        internal static string SaveRecord(ExchangeDirect exchange, string type, string saveParam, params string[] fields)
+        {
+            Assert.True(exchange.NewRecord(type), exchange.GetLastError());
+            for (int i = 0; i < fields.Length; i += 2)
+            {
+                Assert.True(exchange.SetField(fields[i], fields[i + 1]), exchange.GetLastError());
+            }
+            string id = exchange.SaveRecord(saveParam);
+            Assert.NotEqual("!!ERROR!!", id);
+            return id;
+        }
+
         [Fact]
         public void AuthenticateConnectsToTheMailboxAndRefusesAnEmptyEmail()
         {

@@ -10,12 +10,7 @@ namespace LandaLio.Tests
     {
         private static string SaveContact(ExchangeDirect exchange, string lastName, string sensitivity = "normal")
         {
-            Assert.True(exchange.NewRecord("Contact"));
-            Assert.True(exchange.SetField("Last Name", lastName));
-            Assert.True(exchange.SetField("Sensitivity", sensitivity));
-            string id = exchange.SaveRecord("");
-            Assert.NotEqual("!!ERROR!!", id);
-            return id;
+            return ConnectTests.SaveRecord(exchange, "Contact", "", "Last Name", lastName, "Sensitivity", sensitivity);
         }
 
         [Fact]

@@ -53,11 +53,7 @@ namespace LandaLio.Tests
             string sender = ConnectTests.NewAddress("jane");
             string recipient = ConnectTests.NewAddress("bob");
             ExchangeDirect exchange = ConnectTests.Connect(sender);
-            Assert.True(exchange.NewRecord("Mail"));
-            Assert.True(exchange.SetField("To", recipient));
-            Assert.True(exchange.SetField("Subject", "Lunch?"));
-            string sentId = exchange.SaveRecord("");
-            Assert.NotEqual("!!ERROR!!", sentId);
+            string sentId = ConnectTests.SaveRecord(exchange, "Mail", "", "To", recipient, "Subject", "Lunch?");
 
             Assert.Equal("0", exchange.OpenRecord(sentId));
             Assert.Equal("Lunch?", exchange.GetField("Subject"));
@@ -108,13 +104,8 @@ namespace LandaLio.Tests
         {
             string address = ConnectTests.NewAddress("jane");
             ExchangeDirect exchange = ConnectTests.Connect(address);
-            exchange.NewRecord("Mail");
-            exchange.SetField("Subject", "Export me");
-            exchange.SetField("To", "bob@example.com");
-            exchange.SetField("CC", "carol@example.com");
-            exchange.SetField("Body", "Plain words");
-            exchange.SetField("Body Format", "text");
-            exchange.OpenRecord(exchange.SaveRecord("DontSend"));
+            exchange.OpenRecord(ConnectTests.SaveRecord(exchange, "Mail", "DontSend", "Subject", "Export me", "To", "bob@example.com",
+                "CC", "carol@example.com", "Body", "Plain words", "Body Format", "text"));
 
             //A Windows path: on this machine it names a file of that name in the working directory
             string path = @"C:\export-" + Guid.NewGuid().ToString("N") + ".eml";
@@ -137,9 +128,7 @@ namespace LandaLio.Tests
             string address = ConnectTests.NewAddress("jane");
             byte[] picture = Enumerable.Range(0, 600).Select(i => (byte)(i * 7)).ToArray();
             ExchangeDirect exchange = ConnectTests.Connect(address);
-            exchange.NewRecord("Contact");
-            exchange.SetField("Last Name", "Pictured");
-            string id = exchange.SaveRecord("");
+            string id = ConnectTests.SaveRecord(exchange, "Contact", "", "Last Name", "Pictured");
             exchange.OpenRecord(id);
             Assert.Null(exchange.GetContactImage());
             Assert.Contains("MESSAGE: No Image", exchange.GetLastError());

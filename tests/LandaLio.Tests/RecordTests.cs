@@ -7,15 +7,10 @@ namespace LandaLio.Tests
     //Jobs 2 to 7: records of each type are created, saved, opened again and read back
     public class RecordTests
     {
-        //Sets the fields, saves, and opens the saved record in a fresh ExchangeDirect
-        private static ExchangeDirect SaveAndReopen(string address, ExchangeDirect exchange, string saveParam, params string[] fields)
+        //Saves a new record with the fields, and opens it in a fresh ExchangeDirect
+        private static ExchangeDirect SaveAndReopen(string address, ExchangeDirect exchange, string type, string saveParam, params string[] fields)
         {
-            for (int i = 0; i < fields.Length; i += 2)
-            {
-                Assert.True(exchange.SetField(fields[i], fields[i + 1]), exchange.GetLastError());
-            }
-            string id = exchange.SaveRecord(saveParam);
-            Assert.NotEqual("!!ERROR!!", id);
+            string id = ConnectTests.SaveRecord(exchange, type, saveParam, fields);
             ExchangeDirect reopened = ConnectTests.Connect(address);
             Assert.Equal("0", reopened.OpenRecord(id));
             Assert.Equal(id, reopened.GetField("Entry ID"));
@@ -27,8 +22,7 @@ namespace LandaLio.Tests
         {
             string address = ConnectTests.NewAddress("jane");
             ExchangeDirect exchange = ConnectTests.Connect(address);
-            Assert.True(exchange.NewRecord("Contact"));
-            ExchangeDirect reopened = SaveAndReopen(address, exchange, "", "First Name", "John", "Last Name", "Smith",
+            ExchangeDirect reopened = SaveAndReopen(address, exchange, "Contact", "", "First Name", "John", "Last Name", "Smith",
                 "Business Address City", "Springfield", "Business Phone", "555-0100", "Email", "john@example.com", "Billing Information", "Account 42");
             Assert.Equal("IPM.Contact", reopened.GetField("Message Class"));
             Assert.Equal("John", reopened.GetField("First Name"));
@@ -54,8 +48,7 @@ namespace LandaLio.Tests
         {
             string address = ConnectTests.NewAddress("jane");
             ExchangeDirect exchange = ConnectTests.Connect(address);
-            Assert.True(exchange.NewRecord("Mail"));
-            ExchangeDirect reopened = SaveAndReopen(address, exchange, "DontSend", "Subject", "Quarterly report", "To", "boss@example.com",
+            ExchangeDirect reopened = SaveAndReopen(address, exchange, "Mail", "DontSend", "Subject", "Quarterly report", "To", "boss@example.com",
                 "Body", "Numbers attached", "Importance", "High", "Billing Information", "Project X");
             Assert.Equal("Quarterly report", reopened.GetField("Subject"));
             Assert.True(reopened.VerifyFieldData("To", "boss@example.com"));
@@ -71,8 +64,7 @@ namespace LandaLio.Tests
         {
             string address = ConnectTests.NewAddress("jane");
             ExchangeDirect exchange = ConnectTests.Connect(address);
-            Assert.True(exchange.NewRecord("Event"));
-            ExchangeDirect reopened = SaveAndReopen(address, exchange, "", "Subject", "Planning", "Location", "Room 1",
+            ExchangeDirect reopened = SaveAndReopen(address, exchange, "Event", "", "Subject", "Planning", "Location", "Room 1",
                 "Start", "2026-12-11 10:00:00", "End", "2026-12-11 11:30:00", "Billing Information", "Dept 7");
             Assert.Equal("IPM.Appointment", reopened.GetField("Message Class"));
             Assert.Equal("Planning", reopened.GetField("Subject"));
@@ -88,8 +80,7 @@ namespace LandaLio.Tests
         {
             string address = ConnectTests.NewAddress("jane");
             ExchangeDirect exchange = ConnectTests.Connect(address);
-            Assert.True(exchange.NewRecord("Task"));
-            ExchangeDirect reopened = SaveAndReopen(address, exchange, "", "Subject", "Write tests", "Status", "in progress",
+            ExchangeDirect reopened = SaveAndReopen(address, exchange, "Task", "", "Subject", "Write tests", "Status", "in progress",
                 "Due Date", "2026-12-24", "% Complete", "50", "Billing Information", "Sprint 3");
             Assert.Equal("IPM.Task", reopened.GetField("Message Class"));
             Assert.Equal("Write tests", reopened.GetField("Subject"));
@@ -106,8 +97,7 @@ namespace LandaLio.Tests
             string address = ConnectTests.NewAddress("jane");
             ExchangeDirect exchange = ConnectTests.Connect(address);
             Assert.NotEqual("!!ERROR!!", exchange.OpenFolder("/Notes"));
-            Assert.True(exchange.NewRecord(""));
-            ExchangeDirect reopened = SaveAndReopen(address, exchange, "", "Subject", "Call back", "Body", "Call Bob at 3", "Color", "green");
+            ExchangeDirect reopened = SaveAndReopen(address, exchange, "", "", "Subject", "Call back", "Body", "Call Bob at 3", "Color", "green");
             Assert.Equal("IPM.StickyNote", reopened.GetField("Message Class"));
             Assert.Equal("Call back", reopened.GetField("Subject"));
             Assert.True(reopened.VerifyFieldData("Body", "Call Bob at 3"));

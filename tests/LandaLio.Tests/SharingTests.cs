@@ -9,13 +9,7 @@ namespace LandaLio.Tests
     {
         private static string SaveContact(ExchangeDirect exchange, string fullName, string lastName, string email)
         {
-            Assert.True(exchange.NewRecord("Contact"));
-            Assert.True(exchange.SetField("Full Name", fullName));
-            Assert.True(exchange.SetField("Last Name", lastName));
-            Assert.True(exchange.SetField("Email", email));
-            string id = exchange.SaveRecord("");
-            Assert.NotEqual("!!ERROR!!", id);
-            return id;
+            return ConnectTests.SaveRecord(exchange, "Contact", "", "Full Name", fullName, "Last Name", lastName, "Email", email);
         }
 
         [Fact]
@@ -69,13 +63,8 @@ namespace LandaLio.Tests
             string alice = ConnectTests.NewAddress("alice");
             string bob = ConnectTests.NewAddress("bob");
             ExchangeDirect organizer = ConnectTests.Connect(alice);
-            Assert.True(organizer.NewRecord("Event"));
-            Assert.True(organizer.SetField("Subject", "Design review"));
-            Assert.True(organizer.SetField("Start", "2026-12-14 09:00:00"));
-            Assert.True(organizer.SetField("End", "2026-12-14 10:00:00"));
-            Assert.True(organizer.SetField("Required Attendees", bob));
-            string meetingId = organizer.SaveRecord("Send");
-            Assert.NotEqual("!!ERROR!!", meetingId);
+            string meetingId = ConnectTests.SaveRecord(organizer, "Event", "Send", "Subject", "Design review",
+                "Start", "2026-12-14 09:00:00", "End", "2026-12-14 10:00:00", "Required Attendees", bob);
 
             ExchangeDirect attendee = ConnectTests.Connect(bob);
             attendee.OpenFolder("/Inbox");
