@@ -1,7 +1,6 @@
 // Stand-in for the EWS Managed API (Microsoft.Exchange.WebServices), which the package registry does not serve:
 // property definitions, property sets, extended properties and the schemas that LandaLio names.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
