@@ -51,9 +51,9 @@ namespace LandaLio.Tests
             Assert.Contains("CODE: -15008", refused.GetLastError());
         }
     
-        //The HTTPS callback registered on connecting takes a valid certificate or a self-signed one, and refuses the rest
+        //The HTTPS callback registered on connecting takes only a certificate that passed the machine's own validation
         [Fact]
-        public void CertificateCallbackAcceptsOnlyValidOrSelfSignedCertificates()
+        public void CertificateCallbackAcceptsOnlyValidCertificates()
         {
             Connect(NewAddress("jane"));
 #pragma warning disable SYSLIB0014
@@ -66,7 +66,7 @@ namespace LandaLio.Tests
             using (X509Certificate2 issued = Request("CN=exchange.example.com", key).Create(ca, DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1), new byte[] { 1, 2, 3 }))
             {
                 Assert.True(callback(null, selfSigned, Chain(selfSigned), SslPolicyErrors.None));
-                Assert.True(callback(null, selfSigned, Chain(selfSigned), SslPolicyErrors.RemoteCertificateChainErrors));
+                Assert.False(callback(null, selfSigned, Chain(selfSigned), SslPolicyErrors.RemoteCertificateChainErrors));
                 Assert.False(callback(null, selfSigned, Chain(selfSigned), SslPolicyErrors.RemoteCertificateNameMismatch));
                 X509Chain issuedChain = Chain(issued);
                 issuedChain.ChainPolicy.ExtraStore.Add(ca);

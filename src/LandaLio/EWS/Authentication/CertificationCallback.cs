@@ -14,29 +14,10 @@ namespace LandaLio.Authentication
 #pragma warning restore SYSLIB0014
         }
 
-        //Accepts a valid certificate, or a self-signed one whose only fault is its untrusted root (on-premises Exchange)
+        //Accepts only a certificate that passed the machine's own validation: a self-signed one must be trusted on the machine first
         private static bool CertificateValidationCallBack(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            if (sslPolicyErrors == SslPolicyErrors.None)
-            {
-                return true;
-            }
-            if (sslPolicyErrors != SslPolicyErrors.RemoteCertificateChainErrors || chain == null || certificate == null)
-            {
-                return false;
-            }
-            foreach (X509ChainStatus status in chain.ChainStatus)
-            {
-                if (certificate.Subject == certificate.Issuer && status.Status == X509ChainStatusFlags.UntrustedRoot)
-                {
-                    continue;
-                }
-                if (status.Status != X509ChainStatusFlags.NoError)
-                {
-                    return false;
-                }
-            }
-            return true;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
     }
 }
