@@ -241,11 +241,8 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public TEntry this[TKey key]
         {
-            get
-            {
-                TEntry entry;
-                return entries.TryGetValue(key, out entry) ? entry : default(TEntry);
-            }
+            //A key the item has no entry for throws, as the service's dictionaries do: callers ask Contains first
+            get { return entries[key]; }
             set
             {
                 if (value == null)

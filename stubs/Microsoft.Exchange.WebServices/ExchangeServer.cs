@@ -186,10 +186,11 @@ namespace Microsoft.Exchange.WebServices.Data
             return new FindFoldersResults(found.Select(f => FolderFor(service, f)).Where(f => searchFilter == null || searchFilter.Matches(f)), view.Offset, view.PageSize);
         }
 
+        //At most 1000 items a find, as Exchange's default throttling policy hands out; the rest is paged
         internal static FindItemsResults<Item> FindItems(ExchangeService service, FolderId parentFolderId, SearchFilter searchFilter, ItemView view)
         {
             StoreFolder folder = FindFolder(service, parentFolderId);
-            return new FindItemsResults<Item>(folder.Items.Where(i => searchFilter == null || searchFilter.Matches(i)).Select(i => (Item)i.CopyFor(service)), view.Offset, view.PageSize);
+            return new FindItemsResults<Item>(folder.Items.Where(i => searchFilter == null || searchFilter.Matches(i)).Select(i => (Item)i.CopyFor(service)), view.Offset, Math.Min(view.PageSize, 1000));
         }
 
         private static Item Stored(ItemId id, out StoreFolder folder)
@@ -215,7 +216,7 @@ namespace Microsoft.Exchange.WebServices.Data
             item.Values["LastModifiedTime"] = now;
             if (item.ItemClass == null)
             {
-                item.ItemClass = item is Contact ? "IPM.Contact" : item is Appointment ? "IPM.Appointment" : item is Task ? "IPM.Task" : "IPM.Note";
+                item.ItemClass = item is Contact ? "IPM.Contact" : item is ContactGroup ? "IPM.DistList" : item is Appointment ? "IPM.Appointment" : item is Task ? "IPM.Task" : "IPM.Note";
             }
             if (item.Body == null)
             {
@@ -236,6 +237,9 @@ namespace Microsoft.Exchange.WebServices.Data
             if (item is EmailMessage)
             {
                 item.Values["ConversationTopic"] = item.Subject;
+                //A conversation's first message: a reserved byte, five of the time, sixteen of a new id
+                item.Values.TryAdd("ConversationIndex", new byte[] { 1 }.Concat(BitConverter.GetBytes(now.ToFileTimeUtc()).Reverse().Take(5))
+                    .Concat(Guid.NewGuid().ToByteArray()).ToArray());
             }
             if (item is Appointment)
             {
@@ -464,12 +468,6 @@ namespace Microsoft.Exchange.WebServices.Data
             }
             Remove(calendar, stored);
             return new CalendarActionResults();
-        }
-
-        //The stand-in store holds no distribution lists: no address expands to members
-        internal static ExpandGroupResults ExpandGroup(ExchangeService service, EmailAddress emailAddress)
-        {
-            return new ExpandGroupResults(Enumerable.Empty<EmailAddress>());
         }
 
         //The contacts of the caller's Contacts folder whose names or e-mail addresses begin with the text

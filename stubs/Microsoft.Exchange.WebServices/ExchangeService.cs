@@ -96,11 +96,6 @@ namespace Microsoft.Exchange.WebServices.Data
             return new ServiceResponseCollection<ServiceResponse>(responses);
         }
 
-        public ExpandGroupResults ExpandGroup(EmailAddress emailAddress)
-        {
-            return ExchangeServer.ExpandGroup(this, emailAddress);
-        }
-
         public NameResolutionCollection ResolveName(string nameToResolve, ResolveNameSearchLocation searchScope, bool returnContactDetails)
         {
             return ExchangeServer.ResolveName(this, nameToResolve);

@@ -64,7 +64,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public string Name { get; private set; }
         private Guid? PropertySetId { get; set; }
         private DefaultExtendedPropertySet? PropertySet { get; set; }
-        private MapiPropertyType MapiType { get; set; }
+        internal MapiPropertyType MapiType { get; private set; }
 
         internal override object ValueOf(ServiceObject owner)
         {
@@ -120,8 +120,20 @@ namespace Microsoft.Exchange.WebServices.Data
             return Items.FirstOrDefault(p => p.PropertyDefinition == definition);
         }
 
+        //As the service does, a value is kept as the .NET type of its MAPI type
+        private static readonly Dictionary<MapiPropertyType, Type> ValueTypes = new Dictionary<MapiPropertyType, Type>
+        {
+            { MapiPropertyType.Short, typeof(short) }, { MapiPropertyType.Integer, typeof(int) }, { MapiPropertyType.Long, typeof(long) },
+            { MapiPropertyType.Double, typeof(double) }, { MapiPropertyType.Boolean, typeof(bool) }
+        };
+
         internal void Set(ExtendedPropertyDefinition definition, object value)
         {
+            Type valueType;
+            if (value != null && ValueTypes.TryGetValue(definition.MapiType, out valueType))
+            {
+                value = Convert.ChangeType(value, valueType);
+            }
             ExtendedProperty property = Find(definition);
             if (property == null)
             {

@@ -171,22 +171,6 @@ namespace Microsoft.Exchange.WebServices.Data
         }
     }
 
-    //The members of a distribution list
-    public sealed class ExpandGroupResults
-    {
-        private readonly List<EmailAddress> members;
-
-        internal ExpandGroupResults(IEnumerable<EmailAddress> members)
-        {
-            this.members = members.ToList();
-        }
-
-        public int Count
-        {
-            get { return members.Count; }
-        }
-    }
-
     public class ServiceResponse
     {
         internal ServiceResponse(string errorMessage)

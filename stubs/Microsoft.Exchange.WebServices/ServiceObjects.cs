@@ -181,6 +181,14 @@ namespace Microsoft.Exchange.WebServices.Data
         }
     }
 
+    //A distribution list kept in a Contacts folder
+    public class ContactGroup : Item
+    {
+        public ContactGroup(ExchangeService service) : base(service)
+        {
+        }
+    }
+
     public class Contact : Item
     {
         public Contact(ExchangeService service) : base(service)
