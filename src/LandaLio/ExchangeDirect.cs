@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.IO;
@@ -1824,13 +1825,20 @@ namespace LandaLio
                     {
                         excludePrivate = false;
                     }
-                    if (!ExchFolder.FolderClass.Contains("Contacts"))
+                    if (!ExchFolder.FolderClass.Contains("Contact"))
                     {
                         excludeDistList = false;
                     }  
                     ItemView view = new ItemView(Int32.MaxValue);
                     FindItemsResults<Item> findResults = service.FindItems(ExchFolder.Id, view);
-                    foreach (Item itm in findResults)
+                    List<Item> foundItems = findResults.ToList();
+                    while (findResults.NextPageOffset != null)                         //The server hands out a page at a time: gather every page
+                    {
+                        view.Offset = findResults.NextPageOffset.Value;
+                        findResults = service.FindItems(ExchFolder.Id, view);
+                        foundItems.AddRange(findResults);
+                    }
+                    foreach (Item itm in foundItems)
                     {
                         bool addmsg = true;
                         if (excludePrivate)
@@ -1842,8 +1850,7 @@ namespace LandaLio
                         }
                         if (excludeDistList)
                         {
-                            ExpandGroupResults attendingParticipants = service.ExpandGroup(((Contact)itm).EmailAddresses[EmailAddressKey.EmailAddress1]);
-                            if (attendingParticipants != null && attendingParticipants.Count > 0)
+                            if (itm.ItemClass == "IPM.DistList")
                             {
                                 addmsg = false;
                             }                            
@@ -1953,7 +1960,7 @@ namespace LandaLio
             }
             try
             {
-                if (ExchFolder != null && ParentFolder == null)
+                if (ExchFolder != null)
                 {
                     ParentFolder = ExchFolder;
                 }
@@ -2006,7 +2013,7 @@ namespace LandaLio
                     retstr = GetFullFolderPath(ExchFolder);                          //Get the path of the first folder (page 1, index 0)
                     folderList = findResultsFolders;                                 //Store the list of folders for iteration
                     folderListIndex = 0;
-                    AtEndOfFolderList = false;                                       //We are not at the end of the folder list- we just retrieved it successfully. If the count is less than the pagesize, then we're at the end
+                    AtEndOfFolderList = (findResultsFolders.TotalCount == 1);        //We are at the end of the folder list only if it holds this one folder; otherwise GetNextFolder marks the end
                     searchFilter = null;
                 }
                 else
@@ -2324,22 +2331,22 @@ namespace LandaLio
                             break;
                     }
                     searchFilter = null;
-                    //Pagination- get more folders if we're at the end of the list (index == pagesize or complete total folder count)
-                    if (folderListIndex == searchPageSize || folderListIndex == (folderList.TotalCount - 1))
+                    //Pagination- get more folders if we're at the end of the list (the last index of a full page, or of the page we have)
+                    if (folderListIndex == searchPageSize - 1 || folderListIndex == (folderList.Folders.Count - 1))
                     {
-                        if (folderList.TotalCount < searchPageSize)
+                        if (folderList.Folders.Count < searchPageSize)
                         {
                             AtEndOfFolderList = true;
                         }
                         else
                         {
                             glblFolderView.Offset += searchPageSize;                                             //Update the offset to retrieve the previous page (index 0, size n)
-                            FindFoldersResults findResultsFolders = ExchFolder.FindFolders(glblFolderView);  //Request the folders - the folder list will give us any new folders
+                            FindFoldersResults findResultsFolders = ParentFolder.FindFolders(glblFolderView);  //Request the folders - the folder list will give us any new folders
 
-                            if (findResultsFolders != null && findResultsFolders.TotalCount > 0)                                    //If we acquired any folders, replace the current list and reset the index
+                            if (findResultsFolders != null && findResultsFolders.Folders.Count > 0)                                    //If we acquired any folders, replace the current list and reset the index
                             {
                                 folderList = findResultsFolders;
-                                folderListIndex = 0;
+                                folderListIndex = -1;
                             }
                             else
                             {                                                                                //Otherwise, we're at the end of the list

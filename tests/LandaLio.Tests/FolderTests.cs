@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LandaLio;
+using Microsoft.Exchange.WebServices.Data;
 using Xunit;
 
 namespace LandaLio.Tests
@@ -40,27 +41,53 @@ namespace LandaLio.Tests
             Assert.Contains("CODE: -15012", exchange.GetLastError());
         }
 
-        [Fact]
-        public void WalkingSubfoldersListsFullPathsThenEnd()
+        //Walks the subfolders of the open folder; each path once, then "End"
+        private static List<string> WalkFolders(ExchangeDirect exchange, Dictionary<string, string> types)
         {
-            ExchangeDirect exchange = ConnectTests.Connect(ConnectTests.NewAddress("jane"));
-            exchange.OpenFolder("/Inbox");
-            Assert.True(exchange.NewFolder("Todo", "task"));
-
             List<string> paths = new List<string>();
-            Dictionary<string, string> types = new Dictionary<string, string>();
             for (string path = exchange.GetFirstFolder(); path != "End"; path = exchange.GetNextFolder())
             {
                 Assert.NotEqual("!!ERROR!!", path);
+                Assert.DoesNotContain(path, paths);
                 paths.Add(path);
                 types[path] = exchange.GetFolderType();
             }
+            return paths;
+        }
+
+        [Fact]
+        public void WalkingSubfoldersListsFullPathsThenEnd()
+        {
+            string address = ConnectTests.NewAddress("jane");
+            ExchangeDirect exchange = ConnectTests.Connect(address);
+            exchange.OpenFolder("/Inbox");
+            Assert.True(exchange.NewFolder("Todo", "task"));
+
+            //The open folder's subfolders: here only one
+            Dictionary<string, string> types = new Dictionary<string, string>();
+            Assert.Equal(new[] { "/Inbox/Todo" }, WalkFolders(exchange, types));
+            Assert.Equal("Tasks", types["/Inbox/Todo"]);
+
+            //Just connected, the open folder is the mailbox's root
+            List<string> paths = WalkFolders(ConnectTests.Connect(address), types);
             Assert.Equal(new[] { "/Inbox", "/Inbox/Todo", "/Outbox", "/Sent Items", "/Deleted Items", "/Drafts", "/Calendar", "/Contacts",
                 "/Tasks", "/Notes", "/Journal", "/Junk Email", "/Sync Issues", "/Sync Issues/Conflicts", "/Sync Issues/Local Failures",
                 "/Sync Issues/Server Failures" }, paths);
-            Assert.Equal("Tasks", types["/Inbox/Todo"]);
             Assert.Equal("Contacts", types["/Contacts"]);
             Assert.Equal("Notes", types["/Notes"]);
+        }
+
+        [Fact]
+        public void WalkingSubfoldersPagesThroughMoreThanAPage()
+        {
+            ExchangeDirect exchange = ConnectTests.Connect(ConnectTests.NewAddress("jane"));
+            exchange.OpenFolder("/Inbox");
+            for (int i = 0; i < 150; i++)
+            {
+                Assert.True(exchange.NewFolder("Folder " + i, "mail"));
+            }
+            Assert.Equal(150, WalkFolders(exchange, new Dictionary<string, string>()).Count);
+            Assert.Equal("End", exchange.GetNextFolder());
         }
 
         [Fact]
@@ -158,6 +185,39 @@ namespace LandaLio.Tests
             Assert.Equal(1, exchange.GetRecordCount());
             exchange.GetFirstRecord();
             Assert.Equal("Secret", exchange.GetField("Last Name"));
+
+            Assert.True(exchange.DeleteAllRecords(false, false));
+            exchange.OpenFolder("/Contacts");
+            Assert.Equal(0, exchange.GetRecordCount());
+        }
+
+        [Fact]
+        public void DeleteAllRecordsCanKeepDistributionLists()
+        {
+            string address = ConnectTests.NewAddress("jane");
+            ExchangeDirect exchange = ConnectTests.Connect(address);
+            SaveContact(exchange, "No address");
+            ConnectTests.SaveRecord(exchange, "Contact", "", "Last Name", "Addressed", "Email", "addressed@example.com");
+            ExchangeService owner = new ExchangeService();
+            owner.AutodiscoverUrl(address, url => true);
+            new ContactGroup(owner).Save(WellKnownFolderName.Contacts);
+            exchange.OpenFolder("/Contacts");
+
+            Assert.True(exchange.DeleteAllRecords(false, true), exchange.GetLastError());
+            exchange.OpenFolder("/Contacts");
+            Assert.Equal(1, exchange.GetRecordCount());
+        }
+
+        //More records than the server hands out in one find
+        [Fact]
+        public void DeleteAllRecordsDeletesEveryPage()
+        {
+            ExchangeDirect exchange = ConnectTests.Connect(ConnectTests.NewAddress("jane"));
+            for (int i = 0; i < 1001; i++)
+            {
+                SaveContact(exchange, "Contact " + i);
+            }
+            exchange.OpenFolder("/Contacts");
 
             Assert.True(exchange.DeleteAllRecords(false, false));
             exchange.OpenFolder("/Contacts");
