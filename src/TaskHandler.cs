@@ -194,7 +194,7 @@ namespace LandaLio
                         success = false;
                         break;
                     case "sensitivity":
-                        switch (value)
+                        switch (value.ToLower())
                         {
                             case "confidential":
                                 theTask.Sensitivity = Sensitivity.Confidential;
@@ -604,32 +604,32 @@ namespace LandaLio
                 switch (type.ToLower())
                 {
                     case "currency":
-                        extPropDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Currency);
+                        extPropDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Currency);
                         break;
                     case "date":
                     case "time":
                     case "datetime":
-                        extPropDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        extPropDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "duration":
-                        extPropDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Integer);
+                        extPropDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Integer);
                         break;
                     case "keywords":
-                        extPropDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        extPropDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "number":
                     case "integer":
-                        extPropDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Integer);
+                        extPropDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Integer);
                         break;
                     case "percent":
-                        extPropDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Double);
+                        extPropDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Double);
                         break;
                     case "text":
-                        extPropDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        extPropDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "yesno":
                     case "boolean":
-                        extPropDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Boolean);
+                        extPropDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Boolean);
                         break;
 
                     default:

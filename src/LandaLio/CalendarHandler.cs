@@ -223,7 +223,7 @@ namespace LandaLio
                         evt.IsResponseRequested = Convert.ToBoolean(value);
                         break;
                     case "sensitivity":
-                        switch (value)
+                        switch (value.ToLower())
                         {
                             case "confidential":
                                 evt.Sensitivity = Microsoft.Exchange.WebServices.Data.Sensitivity.Confidential;
@@ -638,32 +638,32 @@ namespace LandaLio
                 switch (type.ToLower())
                 {
                     case "currency":
-                        cfd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Currency);
+                        cfd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Currency);
                         break;
                     case "date":
                     case "time":
                     case "datetime":
-                        cfd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        cfd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "duration":
-                        cfd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Integer);
+                        cfd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Integer);
                         break;
                     case "keywords":
-                        cfd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        cfd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "number":
                     case "integer":
-                        cfd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Integer);
+                        cfd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Integer);
                         break;
                     case "percent":
-                        cfd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Double);
+                        cfd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Double);
                         break;
                     case "text":
-                        cfd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        cfd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "yesno":
                     case "boolean":
-                        cfd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Boolean);
+                        cfd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Boolean);
                         break;
                     default:
                         calError.SetError("Invalid custom field type specified", -4, "CreateCustomField");

@@ -57,7 +57,7 @@ namespace LandaLio
                                                        new ExtendedPropertyDefinition(new Guid(PSETID_Address), 32928, MapiPropertyType.String),
                                                        new ExtendedPropertyDefinition(0x001A, MapiPropertyType.String),
                                                        new ExtendedPropertyDefinition(0x3A4C, MapiPropertyType.String),
-                                                       new ExtendedPropertyDefinition(0x3A4D, MapiPropertyType.String),
+                                                       new ExtendedPropertyDefinition(0x3A4D, MapiPropertyType.Short),
                                                        new ExtendedPropertyDefinition(0x3A07, MapiPropertyType.String),
                                                        new ExtendedPropertyDefinition(0x3A43, MapiPropertyType.String),
                                                        new ExtendedPropertyDefinition(new Guid(PSETID_Address), 32794, MapiPropertyType.String),
@@ -73,7 +73,7 @@ namespace LandaLio
                                                        new ExtendedPropertyDefinition(0x3A64, MapiPropertyType.String),
                                                        new ExtendedPropertyDefinition(0x3A50, MapiPropertyType.String),
                                                        new ExtendedPropertyDefinition(0x3A47, MapiPropertyType.String),
-                                                       new ExtendedPropertyDefinition(0x3A45, MapiPropertyType.String),
+                                                       new ExtendedPropertyDefinition(0x3A05, MapiPropertyType.String),
                                                        new ExtendedPropertyDefinition(new Guid(PSETID_Address), 32847, MapiPropertyType.String),
                                                        new ExtendedPropertyDefinition(new Guid(PSETID_Address), 32848, MapiPropertyType.String),
                                                        new ExtendedPropertyDefinition(new Guid(PSETID_Address), 32849, MapiPropertyType.String),
@@ -773,7 +773,7 @@ namespace LandaLio
                         cntct.PhysicalAddresses[PhysicalAddressKey.Other] = pae;
                         break;
                     case "otheraddressstreet":
-                        pae = cntct.PhysicalAddresses[PhysicalAddressKey.Other];
+                        pae = cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Other) ? cntct.PhysicalAddresses[PhysicalAddressKey.Other] : null;
                         if (pae == null)
                             pae = new PhysicalAddressEntry();
 
@@ -823,19 +823,19 @@ namespace LandaLio
                         }
                         break;
                     case "selectedmailingaddress":
-                        if (value == "home")
+                        if (value.ToLower() == "home")
                             cntct.PostalAddressIndex = PhysicalAddressIndex.HomeAddress;
                         else
-                            if (value == "business")
+                            if (value.ToLower() == "business")
                                 cntct.PostalAddressIndex = PhysicalAddressIndex.BusinessAddress;
                             else
-                                if (value == "other")
+                                if (value.ToLower() == "other")
                                     cntct.PostalAddressIndex = PhysicalAddressIndex.OtherAddress;
                                 else   //none
                                     cntct.PostalAddressIndex = PhysicalAddressIndex.None;
                         break;
                     case "sensitivity":
-                        switch (value)
+                        switch (value.ToLower())
                         {
                             case "normal":
                                 cntct.Sensitivity = Sensitivity.Normal;
@@ -863,7 +863,7 @@ namespace LandaLio
                     case "suffix":
                         if (value != "")
                         {
-                            ExtendedPropertyDefinition suffixProp = new ExtendedPropertyDefinition(0x3A45, MapiPropertyType.String);
+                            ExtendedPropertyDefinition suffixProp = new ExtendedPropertyDefinition(0x3A05, MapiPropertyType.String);
                             cntct.SetExtendedProperty(suffixProp, value);
                         }
                         break;
@@ -1276,7 +1276,7 @@ namespace LandaLio
                     case "gender":
                         if (cntct.ExtendedProperties.Count > 0)
                         {
-                            ExtendedPropertyDefinition genderProp = new ExtendedPropertyDefinition(0x3A4D, MapiPropertyType.String);
+                            ExtendedPropertyDefinition genderProp = new ExtendedPropertyDefinition(0x3A4D, MapiPropertyType.Short);
                             foreach (ExtendedProperty exProp in cntct.ExtendedProperties)
                             {
                                 if (exProp.PropertyDefinition == genderProp)
@@ -1674,7 +1674,7 @@ namespace LandaLio
                     case "suffix":
                         if (cntct.ExtendedProperties.Count > 0)
                         {
-                            ExtendedPropertyDefinition suffixProp = new ExtendedPropertyDefinition(0x3A45, MapiPropertyType.String);
+                            ExtendedPropertyDefinition suffixProp = new ExtendedPropertyDefinition(0x3A05, MapiPropertyType.String);
                             foreach (ExtendedProperty exProp in cntct.ExtendedProperties)
                             {
                                 if (exProp.PropertyDefinition == suffixProp)

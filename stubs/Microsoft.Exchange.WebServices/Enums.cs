@@ -29,8 +29,6 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public enum MapiPropertyType { String, Integer, Long, Short, Boolean, Double, Currency, SystemTime }
 
-    public enum DefaultExtendedPropertySet { PublicStrings }
-
     public enum DeleteMode { HardDelete, MoveToDeletedItems }
 
     public enum ConflictResolutionMode { AlwaysOverwrite }

@@ -52,18 +52,10 @@ namespace Microsoft.Exchange.WebServices.Data
             MapiType = mapiType;
         }
 
-        public ExtendedPropertyDefinition(DefaultExtendedPropertySet propertySet, string name, MapiPropertyType mapiType)
-        {
-            PropertySet = propertySet;
-            Name = name;
-            MapiType = mapiType;
-        }
-
         private int? Tag { get; set; }
         private int? Id { get; set; }
         public string Name { get; private set; }
         private Guid? PropertySetId { get; set; }
-        private DefaultExtendedPropertySet? PropertySet { get; set; }
         internal MapiPropertyType MapiType { get; private set; }
 
         internal override object ValueOf(ServiceObject owner)
@@ -77,12 +69,12 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             ExtendedPropertyDefinition other = obj as ExtendedPropertyDefinition;
             return other != null && Tag == other.Tag && Id == other.Id && Name == other.Name
-                && PropertySetId == other.PropertySetId && PropertySet == other.PropertySet && MapiType == other.MapiType;
+                && PropertySetId == other.PropertySetId && MapiType == other.MapiType;
         }
 
         public override int GetHashCode()
         {
-            return HashCode.Combine(Tag, Id, Name, PropertySetId, PropertySet, MapiType);
+            return HashCode.Combine(Tag, Id, Name, PropertySetId, MapiType);
         }
 
         public static bool operator ==(ExtendedPropertyDefinition a, ExtendedPropertyDefinition b)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using LandaLio;
+using Microsoft.Exchange.WebServices.Data;
 using MimeKit;
 using Xunit;
 
@@ -64,6 +65,15 @@ namespace LandaLio.Tests
             ExchangeDirect inbox = ConnectTests.Connect(recipient);
             inbox.OpenFolder("/Inbox");
             Assert.Equal(1, inbox.GetRecordCount());
+
+            //A caller's own mail carries no tag to find its Sent Items copy by: it is sent all the same, with no id to give back
+            ExchangeService service = new ExchangeService();
+            service.AutodiscoverUrl(sender, url => true);
+            EmailMessage untagged = new EmailMessage(service) { Subject = "Untagged" };
+            untagged.ToRecipients.Add(recipient);
+            Assert.Equal("", new MailHandler { ExchService = service }.Save(untagged, ""));
+            inbox.OpenFolder("/Inbox");
+            Assert.Equal(2, inbox.GetRecordCount());
         }
 
         [Fact]

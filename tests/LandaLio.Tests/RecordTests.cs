@@ -23,7 +23,8 @@ namespace LandaLio.Tests
             string address = ConnectTests.NewAddress("jane");
             ExchangeDirect exchange = ConnectTests.Connect(address);
             ExchangeDirect reopened = SaveAndReopen(address, exchange, "Contact", "", "First Name", "John", "Last Name", "Smith",
-                "Business Address City", "Springfield", "Business Phone", "555-0100", "Email", "john@example.com", "Billing Information", "Account 42");
+                "Business Address City", "Springfield", "Business Phone", "555-0100", "Email", "john@example.com", "Billing Information", "Account 42",
+                "Other Address Street", "1 Elm St", "Gender", "Male", "Sensitivity", "Private", "Selected Mailing Address", "Other");
             Assert.Equal("IPM.Contact", reopened.GetField("Message Class"));
             Assert.Equal("John", reopened.GetField("First Name"));
             Assert.True(reopened.VerifyFieldData("Last Name", "Smith"));
@@ -32,6 +33,10 @@ namespace LandaLio.Tests
             Assert.Equal("john@example.com", reopened.GetField("Email"));
             Assert.Equal("Account 42", reopened.GetField("Billing Information"));
             Assert.False(reopened.VerifyFieldData("First Name", "Jim"));
+            Assert.Equal("1 Elm St", reopened.GetField("Other Address Street"));
+            Assert.Equal("Male", reopened.GetField("Gender"));
+            Assert.Equal("Private", reopened.GetField("Sensitivity"));
+            Assert.Equal("Other", reopened.GetField("Selected Mailing Address"));
 
 
             //Saving an opened contact updates it in place
@@ -55,6 +60,7 @@ namespace LandaLio.Tests
             Assert.Equal("Numbers attached", reopened.GetField("Body"));
             Assert.Equal("High", reopened.GetField("Importance"));
             Assert.Equal("Project X", reopened.GetField("Billing Information"));
+            Assert.Matches("^[0-9A-F]{44}$", reopened.GetField("Conversation Index"));
             Assert.NotEqual("!!ERROR!!", reopened.OpenFolder("/Drafts"));
             Assert.Equal(1, reopened.GetRecordCount());
         }
@@ -65,7 +71,7 @@ namespace LandaLio.Tests
             string address = ConnectTests.NewAddress("jane");
             ExchangeDirect exchange = ConnectTests.Connect(address);
             ExchangeDirect reopened = SaveAndReopen(address, exchange, "Event", "", "Subject", "Planning", "Location", "Room 1",
-                "Start", "2026-12-11 10:00:00", "End", "2026-12-11 11:30:00", "Billing Information", "Dept 7");
+                "Start", "2026-12-11 10:00:00", "End", "2026-12-11 11:30:00", "Billing Information", "Dept 7", "Sensitivity", "Private");
             Assert.Equal("IPM.Appointment", reopened.GetField("Message Class"));
             Assert.Equal("Planning", reopened.GetField("Subject"));
             Assert.True(reopened.VerifyFieldData("Location", "Room 1"));
@@ -73,6 +79,7 @@ namespace LandaLio.Tests
             Assert.Equal(TimeSpan.FromMinutes(90).ToString(), reopened.GetField("Duration"));
             Assert.Equal("Dept 7", reopened.GetField("Billing Information"));
             Assert.Equal("NonMeeting", reopened.GetField("Meeting Status"));
+            Assert.Equal("Private", reopened.GetField("Sensitivity"));
         }
 
         [Fact]
@@ -81,7 +88,7 @@ namespace LandaLio.Tests
             string address = ConnectTests.NewAddress("jane");
             ExchangeDirect exchange = ConnectTests.Connect(address);
             ExchangeDirect reopened = SaveAndReopen(address, exchange, "Task", "", "Subject", "Write tests", "Status", "in progress",
-                "Due Date", "2026-12-24", "% Complete", "50", "Billing Information", "Sprint 3");
+                "Due Date", "2026-12-24", "% Complete", "50", "Billing Information", "Sprint 3", "Sensitivity", "Confidential");
             Assert.Equal("IPM.Task", reopened.GetField("Message Class"));
             Assert.Equal("Write tests", reopened.GetField("Subject"));
             Assert.True(reopened.VerifyFieldData("Status", "In Progress"));
@@ -89,6 +96,7 @@ namespace LandaLio.Tests
             Assert.Equal("50", reopened.GetField("% Complete"));
             Assert.Equal("Sprint 3", reopened.GetField("Billing Information"));
             Assert.Equal(address, reopened.GetField("Owner"));
+            Assert.Equal("Confidential", reopened.GetField("Sensitivity"));
         }
 
         [Fact]

@@ -463,32 +463,32 @@ namespace LandaLio
                 switch (type.ToLower())
                 {
                     case "currency":
-                        value = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Currency);
+                        value = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Currency);
                         break;
                     case "date":
                     case "time":
                     case "datetime":
-                        value = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        value = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "duration":
-                        value = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Integer);
+                        value = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Integer);
                         break;
                     case "keywords":
-                        value = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        value = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "number":
                     case "integer":
-                        value = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Integer);
+                        value = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Integer);
                         break;
                     case "percent":
-                        value = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Double);
+                        value = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Double);
                         break;
                     case "text":
-                        value = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        value = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "yesno":
                     case "boolean":
-                        value = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Boolean);
+                        value = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Boolean);
                         break;
                     default:
                         noteError.SetError("Invalid Custom Field type specified", -4, "CreateCustomField");

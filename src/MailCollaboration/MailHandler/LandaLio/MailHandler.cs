@@ -411,7 +411,7 @@ namespace LandaLio
                         break;
 
                     case "conversation index":
-                        returnVal = msg.ConversationIndex == null ? "" : Convert.ToString(msg.ConversationIndex);
+                        returnVal = msg.ConversationIndex == null ? "" : Convert.ToHexString(msg.ConversationIndex);
                         break;
 
                     case "conversation topic":
@@ -763,7 +763,7 @@ namespace LandaLio
                         break;
 
                     case "conversation index":
-                        returnVal = msg.ConversationIndex == null ? "" : Convert.ToString(msg.ConversationIndex);
+                        returnVal = msg.ConversationIndex == null ? "" : Convert.ToHexString(msg.ConversationIndex);
                         break;
 
                     case "conversation topic":
@@ -1115,7 +1115,7 @@ namespace LandaLio
                         break;
 
                     case "conversation index":
-                        returnVal = msg.ConversationIndex == null ? "" : Convert.ToString(msg.ConversationIndex);
+                        returnVal = msg.ConversationIndex == null ? "" : Convert.ToHexString(msg.ConversationIndex);
                         break;
 
                     case "conversation topic":
@@ -1415,7 +1415,7 @@ namespace LandaLio
         /// <param name="msg">The mail message to save</param>
         /// <param name="optParam">Additional parameters. ("DontSend")</param>
         /// <remarks>Save is a HELP built-in function</remarks>
-        /// <returns>The unique ID of the saved record, or "!!ERROR!!" if there was an error.</returns>
+        /// <returns>The unique ID of the saved record (of its Sent Items copy when sent, "" if that copy isn't found), or "!!ERROR!!" if there was an error.</returns>
         public string Save(EmailMessage msg, string optParam)
         {
             string returnVal = "";
@@ -1463,8 +1463,8 @@ namespace LandaLio
 
                     if (findResults != null)
                     {
-                        EmailMessage emailSent = findResults.Items.First() as EmailMessage;
-                        returnVal = emailSent.Id.UniqueId;
+                        Item emailSent = findResults.Items.FirstOrDefault();
+                        returnVal = (emailSent == null) ? "" : emailSent.Id.UniqueId;
                     }
                 }
                 else
@@ -1537,32 +1537,32 @@ namespace LandaLio
                 switch (type.ToLower())
                 {
                     case "currency":
-                        EPD = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Currency);
+                        EPD = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Currency);
                         break;
                     case "date":
                     case "time":
                     case "datetime":
-                        EPD = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        EPD = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "duration":
-                        EPD = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Integer);
+                        EPD = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Integer);
                         break;
                     case "keywords":
-                        EPD = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        EPD = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "number":
                     case "integer":
-                        EPD = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Integer);
+                        EPD = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Integer);
                         break;
                     case "percent":
-                        EPD = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Double);
+                        EPD = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Double);
                         break;
                     case "text":
-                        EPD = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        EPD = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "yesno":
                     case "boolean":
-                        EPD = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Boolean);
+                        EPD = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Boolean);
                         break;
                     default:
                         this.mailError.SetError("Invalid custom field type specified", (int)ReturnCode.InvalidParameter, "CreateCustomField");
