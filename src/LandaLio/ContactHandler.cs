@@ -944,7 +944,7 @@ namespace LandaLio
         /// <returns>String value of the field. Empty string if it doesn't exist. "!!ERROR!!" if the field isn't recognized</returns>
         public string GetField(Contact cntct, string field)
         {
-            string sender = "";
+            string retVal = "";
             try
             {
                 string normField = field.Replace(" ", "");	//Remove any whitespace
@@ -958,7 +958,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == accProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -966,14 +966,14 @@ namespace LandaLio
                         break;
                     case "anniversary":
                         if (cntct.WeddingAnniversary != null)
-                            sender = cntct.WeddingAnniversary.ToString();
+                            retVal = cntct.WeddingAnniversary.ToString();
                         break;
                     case "assistant'sname":
-                        sender = (cntct.AssistantName == null) ? "" : cntct.AssistantName.ToString();
+                        retVal = (cntct.AssistantName == null) ? "" : cntct.AssistantName.ToString();
                         break;
                     case "assistant'sphone":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.AssistantPhone))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.AssistantPhone];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.AssistantPhone];
                         break;
                     case "billinginformation":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -983,17 +983,17 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == billingProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
                         }
                         break;
                     case "birthday":
-                        sender = (cntct.Birthday == null) ? "" : cntct.Birthday.ToString();
+                        retVal = (cntct.Birthday == null) ? "" : cntct.Birthday.ToString();
                         break;
                     case "body":
-                        sender = (cntct.Body == null) ? "" : cntct.Body.Text;
+                        retVal = (cntct.Body == null) ? "" : cntct.Body.Text;
                         break;
                     case "businessaddress":
                         {
@@ -1002,7 +1002,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == businessAddressProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1010,11 +1010,11 @@ namespace LandaLio
                         break;
                     case "businessaddresscity":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Business))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Business].City;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Business].City;
                         break;
                     case "businessaddresscountry":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Business))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Business].CountryOrRegion;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Business].CountryOrRegion;
                         break;
                     case "businessaddresspobox":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1025,7 +1025,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == businessAddressPOBoxProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1033,63 +1033,63 @@ namespace LandaLio
                         break;
                     case "businessaddresspostalcode":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Business))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Business].PostalCode;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Business].PostalCode;
                         break;
                     case "businessaddressstate":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Business))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Business].State;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Business].State;
                         break;
                     case "businessaddressstreet":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Business))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Business].Street;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Business].Street;
                         break;
                     case "businessfax":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.BusinessFax))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.BusinessFax];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.BusinessFax];
                         break;
                     case "businesshomepage":
-                        sender = (cntct.BusinessHomePage == null) ? "" : cntct.BusinessHomePage;
+                        retVal = (cntct.BusinessHomePage == null) ? "" : cntct.BusinessHomePage;
                         break;
                     case "businessphone":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.BusinessPhone))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.BusinessPhone];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.BusinessPhone];
                         break;
                     case "businessphone2":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.BusinessPhone2))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.BusinessPhone2];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.BusinessPhone2];
                         break;
                     case "callback":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.Callback))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.Callback];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.Callback];
                         break;
                     case "carphone":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.CarPhone))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.CarPhone];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.CarPhone];
                         break;
                     case "categories":
                         foreach (string cat in cntct.Categories)
                         {
-                            if (sender == "")
-                                sender = cat;
+                            if (retVal == "")
+                                retVal = cat;
                             else
-                                sender = sender + "\n" + cat;
+                                retVal = retVal + "\n" + cat;
                         }
                         break;
                     case "children":
                         foreach (string child in cntct.Children)
                         {
-                            if (sender == "")
-                                sender = child;
+                            if (retVal == "")
+                                retVal = child;
                             else
-                                sender = sender + "\n" + child;
+                                retVal = retVal + "\n" + child;
                         }
                         break;
                     case "company":
-                        sender = (cntct.CompanyName == null) ? "" : cntct.CompanyName;
+                        retVal = (cntct.CompanyName == null) ? "" : cntct.CompanyName;
                         break;
                     case "companymainphone":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.CompanyMainPhone))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.CompanyMainPhone];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.CompanyMainPhone];
                         break;
                     case "computernetworkname":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1099,7 +1099,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == compNameProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1113,38 +1113,38 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == customerIDProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
                         }
                         break;
                     case "department":
-                        sender = (cntct.Department == null) ? "" : cntct.Department;
+                        retVal = (cntct.Department == null) ? "" : cntct.Department;
                         break;
                     case "displayname":
-                        sender = (cntct.DisplayName == null) ? "" : cntct.DisplayName;
+                        retVal = (cntct.DisplayName == null) ? "" : cntct.DisplayName;
                         break;
                     case "e-mail":
                     case "e-mailaddress":
                     case "email":
                     case "emailaddress":
                         if (cntct.EmailAddresses.Contains(EmailAddressKey.EmailAddress1))
-                            sender = cntct.EmailAddresses[EmailAddressKey.EmailAddress1].Address;
+                            retVal = cntct.EmailAddresses[EmailAddressKey.EmailAddress1].Address;
                         break;
                     case "e-mail2":
                     case "e-mailaddress2":
                     case "email2":
                     case "emailaddress2":
                         if (cntct.EmailAddresses.Contains(EmailAddressKey.EmailAddress2))
-                            sender = cntct.EmailAddresses[EmailAddressKey.EmailAddress2].Address;
+                            retVal = cntct.EmailAddresses[EmailAddressKey.EmailAddress2].Address;
                         break;
                     case "e-mail3":
                     case "e-mailaddress3":
                     case "email3":
                     case "emailaddress3":
                         if (cntct.EmailAddresses.Contains(EmailAddressKey.EmailAddress3))
-                            sender = cntct.EmailAddresses[EmailAddressKey.EmailAddress3].Address;
+                            retVal = cntct.EmailAddresses[EmailAddressKey.EmailAddress3].Address;
                         break;
                     case "e-mailaddresstype":
                     case "emailaddresstype":
@@ -1155,7 +1155,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == emailAddressTypeProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1170,7 +1170,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == email2AddressTypeProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1185,7 +1185,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == email3AddressTypeProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1200,7 +1200,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == emailDisplayAsProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1215,7 +1215,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == email2DisplayAsProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1230,17 +1230,17 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == email3DisplayAsProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
                         }
                         break;
                     case "fileas":
-                        sender = (cntct.FileAs == null) ? "" : cntct.FileAs;
+                        retVal = (cntct.FileAs == null) ? "" : cntct.FileAs;
                         break;
                     case "firstname":
-                        sender = (cntct.GivenName == null) ? "" : cntct.GivenName;
+                        retVal = (cntct.GivenName == null) ? "" : cntct.GivenName;
                         break;
                     case "formname":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1250,7 +1250,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == formNameProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1264,14 +1264,14 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == ftpSiteProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
                         }
                         break;
                     case "fullname":
-                        sender = (cntct.DisplayName == null) ? "" : cntct.DisplayName;
+                        retVal = (cntct.DisplayName == null) ? "" : cntct.DisplayName;
                         break;
                     case "gender":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1283,20 +1283,20 @@ namespace LandaLio
                                 {
                                     if (exProp.Value == null)
                                     {
-                                        sender = "";
+                                        retVal = "";
                                         break;
                                     }
                                     short genderValue = (short)exProp.Value;
                                     switch (genderValue)
                                     {
                                         case 0x1:
-                                            sender = "Female";
+                                            retVal = "Female";
                                             break;
                                         case 0x2:
-                                            sender = "Male";
+                                            retVal = "Male";
                                             break;
                                         default:
-                                            sender = "Undefined";
+                                            retVal = "Undefined";
                                             break;
                                     }
                                     break;
@@ -1312,7 +1312,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == govIDProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1326,7 +1326,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == hobbiesProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1340,7 +1340,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == homeAddressProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1348,11 +1348,11 @@ namespace LandaLio
                         break;
                     case "homeaddresscity":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Home))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Home].City;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Home].City;
                         break;
                     case "homeaddresscountry":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Home))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Home].CountryOrRegion;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Home].CountryOrRegion;
                         break;
                     case "homeaddresspobox":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1362,7 +1362,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == homeAddressPOBoxProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1370,40 +1370,40 @@ namespace LandaLio
                         break;
                     case "homeaddresspostalcode":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Home))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Home].PostalCode;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Home].PostalCode;
                         break;
                     case "homeaddressstate":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Home))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Home].State;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Home].State;
                         break;
                     case "homeaddressstreet":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Home))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Home].Street;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Home].Street;
                         break;
                     case "homefax":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.HomeFax))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.HomeFax];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.HomeFax];
                         break;
                     case "homephone":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.HomePhone))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.HomePhone];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.HomePhone];
                         break;
                     case "homephone2":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.HomePhone2))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.HomePhone2];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.HomePhone2];
                         break;
                     case "imaddress":
                         if (cntct.ImAddresses.Contains(ImAddressKey.ImAddress1))
-                            sender = cntct.ImAddresses[ImAddressKey.ImAddress1];
+                            retVal = cntct.ImAddresses[ImAddressKey.ImAddress1];
                         break;
                     case "importance":
                         if (cntct.Importance == Importance.High)
-                            sender = "High";
+                            retVal = "High";
                         else
                             if (cntct.Importance == Importance.Low)
-                                sender = "Low";
+                                retVal = "Low";
                             else
-                                sender = "Normal";
+                                retVal = "Normal";
                         break;
                     case "internetfree/busyaddress":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1413,7 +1413,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == internetFreeBusyAddressProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1427,14 +1427,14 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == isdnProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
                         }
                         break;
                     case "jobtitle":
-                        sender = (cntct.JobTitle == null) ? "" : cntct.JobTitle;
+                        retVal = (cntct.JobTitle == null) ? "" : cntct.JobTitle;
                         break;
                     case "journal":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1445,9 +1445,9 @@ namespace LandaLio
                                 if (exProp.PropertyDefinition == journalProp)
                                 {
                                     if ((bool)exProp.Value)
-                                        sender = "True";
+                                        retVal = "True";
                                     else
-                                        sender = "False";
+                                        retVal = "False";
                                     break;
                                 }
                             }
@@ -1461,17 +1461,17 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == languageProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
                         }
                         break;
                     case "lastname":
-                        sender = (cntct.Surname == null) ? "" : cntct.Surname;
+                        retVal = (cntct.Surname == null) ? "" : cntct.Surname;
                         break;
                     case "location":
-                        sender = (cntct.OfficeLocation == null) ? "" : cntct.OfficeLocation;
+                        retVal = (cntct.OfficeLocation == null) ? "" : cntct.OfficeLocation;
                         break;
                     case "mailingaddress":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1481,7 +1481,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == mailingAddressProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1494,33 +1494,33 @@ namespace LandaLio
                     case "mailingaddressstate":
                     case "mailingaddressstreet":
                         contactError.SetError("The " + field + " field is unsupported.", -1101, "GetField");     //not yet supported
-                        sender = "!!ERROR!!";
+                        retVal = "!!ERROR!!";
                         break;
                     case "markastask":
                         contactError.SetError("The " + field + " field is unsupported.", -1101, "GetField");      //not yet supported
-                        sender = "!!ERROR!!";
+                        retVal = "!!ERROR!!";
                         break;
                     case "manager'sname":
-                        sender = (cntct.Manager == null) ? "" : cntct.Manager;
+                        retVal = (cntct.Manager == null) ? "" : cntct.Manager;
                         break;
                     case "messageclass":
-                        sender = cntct.ItemClass;
+                        retVal = cntct.ItemClass;
                         break;
                     case "middlename":
-                        sender = (cntct.MiddleName == null) ? "" : cntct.MiddleName;
+                        retVal = (cntct.MiddleName == null) ? "" : cntct.MiddleName;
                         break;
                     case "mileage":
-                        sender = (cntct.Mileage == null) ? "" : cntct.Mileage;
+                        retVal = (cntct.Mileage == null) ? "" : cntct.Mileage;
                         break;
                     case "mobilephone":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.MobilePhone))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.MobilePhone];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.MobilePhone];
                         break;
                     case "nickname":
-                        sender = (cntct.NickName == null) ? "" : cntct.NickName;
+                        retVal = (cntct.NickName == null) ? "" : cntct.NickName;
                         break;
                     case "officelocation":
-                        sender = (cntct.OfficeLocation == null) ? "" : cntct.OfficeLocation;
+                        retVal = (cntct.OfficeLocation == null) ? "" : cntct.OfficeLocation;
                         break;
                     case "organizationalidnumber":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1530,7 +1530,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == organizationalIDProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1544,7 +1544,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == otherAddressProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1552,11 +1552,11 @@ namespace LandaLio
                         break;
                     case "otheraddresscity":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Other))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Other].City;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Other].City;
                         break;
                     case "otheraddresscountry":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Other))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Other].CountryOrRegion;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Other].CountryOrRegion;
                         break;
                     case "otheraddresspobox":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1566,7 +1566,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == otherAddressPOBoxProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1574,27 +1574,27 @@ namespace LandaLio
                         break;
                     case "otheraddresspostalcode":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Other))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Other].PostalCode;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Other].PostalCode;
                         break;
                     case "otheraddressstate":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Other))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Other].State;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Other].State;
                         break;
                     case "otheraddressstreet":
                         if (cntct.PhysicalAddresses.Contains(PhysicalAddressKey.Other))
-                            sender = cntct.PhysicalAddresses[PhysicalAddressKey.Other].Street;
+                            retVal = cntct.PhysicalAddresses[PhysicalAddressKey.Other].Street;
                         break;
                     case "otherfax":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.OtherFax))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.OtherFax];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.OtherFax];
                         break;
                     case "otherphone":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.OtherTelephone))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.OtherTelephone];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.OtherTelephone];
                         break;
                     case "pager":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.Pager))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.Pager];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.Pager];
                         break;
                     case "personalhomepage":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1604,7 +1604,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == personalHomePageProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1612,14 +1612,14 @@ namespace LandaLio
                         break;
                     case "primaryphone":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.PrimaryPhone))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.PrimaryPhone];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.PrimaryPhone];
                         break;
                     case "profession":
-                        sender = (cntct.Profession == null) ? "" : cntct.Profession;
+                        retVal = (cntct.Profession == null) ? "" : cntct.Profession;
                         break;
                     case "radiophone":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.RadioPhone))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.RadioPhone];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.RadioPhone];
                         break;
                     case "referredby":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1629,7 +1629,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == referredByProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1637,39 +1637,39 @@ namespace LandaLio
                         break;
                     case "selectedmailingaddress":
                         if (cntct.PostalAddressIndex == null)
-                            sender = "";
+                            retVal = "";
                         else
                             if (cntct.PostalAddressIndex == PhysicalAddressIndex.HomeAddress)
-                                sender = "Home";
+                                retVal = "Home";
                         else 
                             if (cntct.PostalAddressIndex == PhysicalAddressIndex.BusinessAddress)
-                                sender = "Business";
+                                retVal = "Business";
                         else
                             if (cntct.PostalAddressIndex == PhysicalAddressIndex.OtherAddress)
-                                sender = "Other";
+                                retVal = "Other";
                         else        //none
-                            sender = "None";
+                            retVal = "None";
                         break;
                     case "sensitivity":
                         if (cntct.Sensitivity == Sensitivity.Confidential)
-                            sender = "Confidential";
+                            retVal = "Confidential";
                         else
                             if (cntct.Sensitivity == Sensitivity.Normal)
-                                sender = "Normal";
+                                retVal = "Normal";
                             else
                                 if (cntct.Sensitivity == Sensitivity.Personal)
-                                    sender = "Personal";
+                                    retVal = "Personal";
                                 else
                                     if (cntct.Sensitivity == Sensitivity.Private)
-                                        sender = "Private";
+                                        retVal = "Private";
                                     else
-                                        sender = "Normal";
+                                        retVal = "Normal";
                             break;
                     case "spouse":
-                        sender = (cntct.SpouseName == null) ? "" : cntct.SpouseName;
+                        retVal = (cntct.SpouseName == null) ? "" : cntct.SpouseName;
                         break;
                     case "subject":
-                        sender = (cntct.Subject == null) ? "" : cntct.Subject;
+                        retVal = (cntct.Subject == null) ? "" : cntct.Subject;
                         break;
                     case "suffix":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1679,7 +1679,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == suffixProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1690,18 +1690,18 @@ namespace LandaLio
                     case "taskduedate":
                     case "todotaskordinal":     // Task items are not supported
                         contactError.SetError("The " + field + " field is unsupported.", -1101, "GetField");      //not yet supported
-                        sender = "!!ERROR!!";
+                        retVal = "!!ERROR!!";
                         break;
                     case "telex":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.Telex))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.Telex];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.Telex];
                         break;
                     case "title":
-                        sender = (cntct.JobTitle == null) ? "" : cntct.JobTitle;
+                        retVal = (cntct.JobTitle == null) ? "" : cntct.JobTitle;
                         break;
                     case "tty/ttdphone":
                         if (cntct.PhoneNumbers.Contains(PhoneNumberKey.TtyTddPhone))
-                            sender = cntct.PhoneNumbers[PhoneNumberKey.TtyTddPhone];
+                            retVal = cntct.PhoneNumbers[PhoneNumberKey.TtyTddPhone];
                         break;
                     case "userfield1":
                         if (cntct.ExtendedProperties.Count > 0)
@@ -1711,7 +1711,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == userField1Prop)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1725,7 +1725,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == userField2Prop)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1739,7 +1739,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == userField3Prop)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1753,7 +1753,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == userField4Prop)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1767,7 +1767,7 @@ namespace LandaLio
                             {
                                 if (exProp.PropertyDefinition == webpageProp)
                                 {
-                                    sender = (exProp.Value == null) ? "" : exProp.Value.ToString();
+                                    retVal = (exProp.Value == null) ? "" : exProp.Value.ToString();
                                     break;
                                 }
                             }
@@ -1775,24 +1775,24 @@ namespace LandaLio
                         break;
                     default:
                         contactError.SetError("Invalid field name specified", -1022, "GetField");
-                        sender = "!!ERROR!!";
+                        retVal = "!!ERROR!!";
                         break;
                 }
             }
             catch (KeyNotFoundException )
             {
-                sender = "";
+                retVal = "";
             }
             catch (PropertyException)
             {
-                sender = "";
+                retVal = "";
             }
             catch (Exception e)
             {
                 throw e;
             }
 
-            return sender;
+            return retVal;
         }
 
         /// <summary>
@@ -1803,20 +1803,20 @@ namespace LandaLio
         /// <returns>True, if successfully deleted or not found. False if there was an error</returns>
         public bool DeleteByID(string recID, DeleteMode deleteMode)
         {
-            bool sender = false;
+            bool retVal = false;
             try
             {
                 Contact cnt = Microsoft.Exchange.WebServices.Data.Contact.Bind(service, new ItemId(recID));
                 if (cnt == null) return true;       //return true if no item found
 
                 cnt.Delete(deleteMode);
-                sender = true;
+                retVal = true;
             }
             catch (System.Exception)
             {
                 return false;
             }
-            return sender;
+            return retVal;
         }
 
         /// <summary>
@@ -1827,7 +1827,7 @@ namespace LandaLio
         /// <returns>Returns the UniqueId of the newly saved item if successful; Empty string otherwise. Test with string.empty</returns>
         public string Save(Microsoft.Exchange.WebServices.Data.Contact cntct, string optParam)
         {
-            string sender = "";
+            string retVal = "";
             try
             {
                  if (cntct.Id != null)                     // Existing Contact, just save it
@@ -1835,21 +1835,21 @@ namespace LandaLio
                 else
                     cntct.Save();         //Save a new object
              
-                sender = cntct.Id.UniqueId;       //Return the new ID
+                retVal = cntct.Id.UniqueId;       //Return the new ID
             }
             catch (System.Exception e)
             {
                 throw e;
             }
 
-            return sender;
+            return retVal;
         }
 
         //############ Custom Field Handling ########################
 
         public bool CreateCustomField(Contact cntct, string field, string type)
         {
-            bool sender = false;
+            bool retVal = false;
             try
             {
                 ExtendedPropertyDefinition propDef = null;
@@ -1898,19 +1898,19 @@ namespace LandaLio
                 }
 
                 if (propDef != null)
-                    sender = true;
+                    retVal = true;
             }
             catch (System.Exception)
             {
-                sender = false;
+                retVal = false;
                 throw;
             }
-            return sender;
+            return retVal;
         }
 
         public bool SetCustomField(Contact cntct, string field, string value, string type)
         {
-            bool sender = false;
+            bool retVal = false;
             try
             {
                 ExtendedPropertyDefinition propDef = null;
@@ -1959,14 +1959,14 @@ namespace LandaLio
                 }
 
                 if (propDef != null)
-                    sender = true;
+                    retVal = true;
             }
             catch (System.Exception)
             {
-                sender = false;
+                retVal = false;
                 throw;
             }
-            return sender;
+            return retVal;
         }
 
         public string GetCustomField(Contact cntct, string field, string type)
