@@ -72,11 +72,11 @@ namespace LandaLio
                             evt.Categories.Add(value);
                         break;
                     case "contacts":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         retVal = false;
                         break;
                     case "duration":
-                        calError.SetError("The " + field + " field is read-only.", -1096, "SetField");
+                        calError.SetError("The " + field + " field is read-only.", (int)ReturnCode.FieldROnly, "SetField");
                         retVal = false;
                         break;
                     case "end":
@@ -104,7 +104,7 @@ namespace LandaLio
                         }
                         break;
                     case "isrecurring":
-                        calError.SetError("The " + field + " field is read-only.", -1096, "SetField");
+                        calError.SetError("The " + field + " field is read-only.", (int)ReturnCode.FieldROnly, "SetField");
                         retVal = false;
                         break;
                     case "location":
@@ -155,31 +155,31 @@ namespace LandaLio
                         evt.SetExtendedProperty(msgClass, value);
                         break;
                     case "mileage":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         retVal = false;
                         break;
                     case "modify":
-                        calError.SetError("The " + field + " field is read only.", -1096, "SetField");
+                        calError.SetError("The " + field + " field is read only.", (int)ReturnCode.FieldROnly, "SetField");
                         retVal = false;
                         break;
                     case "netmeetingautostart":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         retVal = false;
                         break;
                     case "netmeetingofficedocument":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         retVal = false;
                         break;
                     case "netmeetingorganizeralias":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         retVal = false;
                         break;
                     case "netmeetingserver":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         retVal = false;
                         break;
                     case "netmeetingtype":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         retVal = false;
                         break;
                     case "netshowurl":
@@ -190,7 +190,7 @@ namespace LandaLio
                             evt.OptionalAttendees.Add(new Attendee(value));
                         break;
                     case "organizer":
-                        calError.SetError("The " + field + " field is read-only.", -1096, "SetField");
+                        calError.SetError("The " + field + " field is read-only.", (int)ReturnCode.FieldROnly, "SetField");
                         retVal = false;
                         break;
                     case "remindbeforehand":
@@ -200,15 +200,15 @@ namespace LandaLio
                         evt.IsReminderSet = Convert.ToBoolean(value);
                         break;
                     case "reminderoverridedefault":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         retVal = false;
                         break;
                     case "remindersound":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         retVal = false;
                         break;
                     case "remindersoundfile":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         retVal = false;
                         break;
                     case "requiredattendees":
@@ -243,7 +243,7 @@ namespace LandaLio
                         }
                         break;
                     case "size":
-                        calError.SetError("The " + field + " field is read-only.", -1096, "SetField");
+                        calError.SetError("The " + field + " field is read-only.", (int)ReturnCode.FieldROnly, "SetField");
                         break;
                     case "start":
                         evt.Start = Convert.ToDateTime(value);
@@ -254,7 +254,7 @@ namespace LandaLio
                     case "id":
                         break;
                     default:
-                        calError.SetError("No field found with the name " + field, -1022, "SetField");
+                        calError.SetError("No field found with the name " + field, (int)ReturnCode.ObjectNotFound, "SetField");
                         retVal = false;
                         break;
                 }
@@ -321,7 +321,7 @@ namespace LandaLio
                         }
                         break;
                     case "contacts":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "duration":
@@ -397,30 +397,30 @@ namespace LandaLio
                         retVal = evt.ItemClass;
                         break;
                     case "mileage":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "modify":
                         retVal = evt.LastModifiedTime.ToString();
                         break;
                     case "netmeetingautostart":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "netmeetingofficedocument":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "netmeetingorganizeralias":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "netmeetingserver":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "netmeetingtype":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "netshowurl":
@@ -445,15 +445,15 @@ namespace LandaLio
                         retVal = evt.IsReminderSet.ToString();
                         break;
                     case "reminderoverridedefault":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "remindersound":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "remindersoundfile":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "requiredattendees":
@@ -503,7 +503,7 @@ namespace LandaLio
                         retVal = evt.Subject;
                         break;
                     default:
-                        calError.SetError("No field found with the name " + field, -1022, "GetField");
+                        calError.SetError("No field found with the name " + field, (int)ReturnCode.ObjectNotFound, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                 }
@@ -601,7 +601,7 @@ namespace LandaLio
                     }
                     else
                     {
-                        calError.SetError("Invalid parameter specified for the Save command", -4, "Save");
+                        calError.SetError("Invalid parameter specified for the Save command", (int)ReturnCode.InvalidParameter, "Save");
                         return "!!ERROR!!";
                     }
                 }
@@ -666,7 +666,7 @@ namespace LandaLio
                         cfd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Boolean);
                         break;
                     default:
-                        calError.SetError("Invalid custom field type specified", -4, "CreateCustomField");
+                        calError.SetError("Invalid custom field type specified", (int)ReturnCode.InvalidParameter, "CreateCustomField");
                         break;
                 }
                 if (cfd != null)
@@ -728,7 +728,7 @@ namespace LandaLio
                         evt.SetExtendedProperty(cfd, Convert.ToBoolean(value));
                         break;
                     default:
-                        calError.SetError("Invalid field type specified", -4, "SetCustomField");
+                        calError.SetError("Invalid field type specified", (int)ReturnCode.InvalidParameter, "SetCustomField");
                         break;
                 }
 

@@ -669,11 +669,11 @@ namespace LandaLio
                     case "mailingaddresspostalcode":
                     case "mailingaddressstate":
                     case "mailingaddressstreet":
-                        contactError.SetError("The " + field + " field is unsupported.", -1101, "SetField");     //not yet supported
+                        contactError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");     //not yet supported
                         success = false;
                         break;
                     case "markastask":
-                        contactError.SetError("The " + field + " field is unsupported.", -1101, "SetField");      //not yet supported
+                        contactError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");      //not yet supported
                         success = false;
                         break;
                     case "manager'sname":
@@ -871,7 +871,7 @@ namespace LandaLio
                     case "taskstartdate":
                     case "taskduedate":
                     case "todotaskordinal":     // Task items are not supported
-                        contactError.SetError("The " + field + " field is unsupported.", -1101, "SetField");      //not yet supported
+                        contactError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");      //not yet supported
                         success = false;
                         break;
                     case "telex":
@@ -923,7 +923,7 @@ namespace LandaLio
                         }
                         break;
                     default:
-                        contactError.SetError("No field found with the name " + field, -1022, "SetField");          //field not found
+                        contactError.SetError("No field found with the name " + field, (int)ReturnCode.ObjectNotFound, "SetField");          //field not found
                         success = false;
                         break;
                 }               
@@ -1493,11 +1493,11 @@ namespace LandaLio
                     case "mailingaddresspostalcode":
                     case "mailingaddressstate":
                     case "mailingaddressstreet":
-                        contactError.SetError("The " + field + " field is unsupported.", -1101, "GetField");     //not yet supported
+                        contactError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");     //not yet supported
                         retVal = "!!ERROR!!";
                         break;
                     case "markastask":
-                        contactError.SetError("The " + field + " field is unsupported.", -1101, "GetField");      //not yet supported
+                        contactError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");      //not yet supported
                         retVal = "!!ERROR!!";
                         break;
                     case "manager'sname":
@@ -1689,7 +1689,7 @@ namespace LandaLio
                     case "taskstartdate":
                     case "taskduedate":
                     case "todotaskordinal":     // Task items are not supported
-                        contactError.SetError("The " + field + " field is unsupported.", -1101, "GetField");      //not yet supported
+                        contactError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");      //not yet supported
                         retVal = "!!ERROR!!";
                         break;
                     case "telex":
@@ -1774,7 +1774,7 @@ namespace LandaLio
                         }
                         break;
                     default:
-                        contactError.SetError("Invalid field name specified", -1022, "GetField");
+                        contactError.SetError("Invalid field name specified", (int)ReturnCode.ObjectNotFound, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                 }
@@ -1893,7 +1893,7 @@ namespace LandaLio
                         cntct.SetExtendedProperty(propDef, false);
                         break;
                     default:
-                        contactError.SetError("Invalid field type specified", -4, "CreateCustomField");
+                        contactError.SetError("Invalid field type specified", (int)ReturnCode.InvalidParameter, "CreateCustomField");
                         break;
                 }
 
@@ -1954,7 +1954,7 @@ namespace LandaLio
                         cntct.SetExtendedProperty(propDef, Convert.ToBoolean(value));
                         break;
                     default:
-                        contactError.SetError("Invalid field type specified", -4, "SetCustomField");
+                        contactError.SetError("Invalid field type specified", (int)ReturnCode.InvalidParameter, "SetCustomField");
                         break;
                 }
 

@@ -65,7 +65,7 @@ namespace LandaLio
                         note.Categories.Add(value);
                         break;
                     case "created":
-                        noteError.SetError("The " + field + " field is read only.", -1096, "SetField");
+                        noteError.SetError("The " + field + " field is read only.", (int)ReturnCode.FieldROnly, "SetField");
                         retVal = false;
                         break;
                     case "form name":
@@ -97,7 +97,7 @@ namespace LandaLio
                         note.ItemClass = value;
                         break;
                     case "modify":
-                        noteError.SetError("The " + field + " field is read only.", -1096, "SetField");
+                        noteError.SetError("The " + field + " field is read only.", (int)ReturnCode.FieldROnly, "SetField");
                         retVal = false;
                         break;
                     case "subject":
@@ -149,7 +149,7 @@ namespace LandaLio
                         note.SetExtendedProperty(PidLidNoteY, Convert.ToInt32(value));
                         break;
                     default:
-                        noteError.SetError("No field found with the name " + field, -1022, "SetField");
+                        noteError.SetError("No field found with the name " + field, (int)ReturnCode.ObjectNotFound, "SetField");
                         retVal = false;
                         break;
                 }
@@ -327,7 +327,7 @@ namespace LandaLio
                         }
                         break;
                     default:
-                        noteError.SetError("No field found with the name " + field, -1022, "SetField");
+                        noteError.SetError("No field found with the name " + field, (int)ReturnCode.ObjectNotFound, "SetField");
                         retVal = "!!ERROR!!";
                         break;
                 }
@@ -491,7 +491,7 @@ namespace LandaLio
                         value = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Boolean);
                         break;
                     default:
-                        noteError.SetError("Invalid Custom Field type specified", -4, "CreateCustomField");
+                        noteError.SetError("Invalid Custom Field type specified", (int)ReturnCode.InvalidParameter, "CreateCustomField");
                         break;
                 }
 
@@ -564,7 +564,7 @@ namespace LandaLio
                         note.SetExtendedProperty(propDef, Convert.ToBoolean(value));
                         break;
                     default:
-                        noteError.SetError("Invalid field type specified", -4, "SetCustomField");
+                        noteError.SetError("Invalid field type specified", (int)ReturnCode.InvalidParameter, "SetCustomField");
                         break;
                 }
 

@@ -163,22 +163,22 @@ namespace LandaLio
                         theTask.Mileage = value;
                         break;
                     case "owner":
-                        taskError.SetError("The " + field + " field is read only.", -1096, "SetField");
+                        taskError.SetError("The " + field + " field is read only.", (int)ReturnCode.FieldROnly, "SetField");
                         success = false;
                         break;
                     case "reminder":
                         theTask.IsReminderSet = Convert.ToBoolean(value);
                         break;
                     case "reminder override default":
-                        taskError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        taskError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         success = false;
                         break;
                     case "reminder sound":
-                        taskError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        taskError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         success = false;
                         break;
                     case "reminder sound file":
-                        taskError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        taskError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         success = false;
                         break;
                     case "reminder time":
@@ -190,7 +190,7 @@ namespace LandaLio
                         theTask.SetExtendedProperty(roleDef, Convert.ToInt32(value));
                         break;
                     case "schedule + priority":
-                        taskError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        taskError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "SetField");
                         success = false;
                         break;
                     case "sensitivity":
@@ -239,7 +239,7 @@ namespace LandaLio
                         }
                         else
                         {
-                            taskError.SetError("Invalid field value passed.", -4, "SetField");
+                            taskError.SetError("Invalid field value passed.", (int)ReturnCode.InvalidParameter, "SetField");
                             success = false;
                         }
                         break;
@@ -255,7 +255,7 @@ namespace LandaLio
                         theTask.TotalWork = Convert.ToInt32(value);
                         break;
                     default:
-                        taskError.SetError("No field found with the name " + field, -1022, "SetField");
+                        taskError.SetError("No field found with the name " + field, (int)ReturnCode.ObjectNotFound, "SetField");
                         success = false;
                         break;
                 }
@@ -415,15 +415,15 @@ namespace LandaLio
                         retVal = (theTask.IsReminderSet == true ? "True" : "False");
                         break;
                     case "reminder override default":
-                        taskError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        taskError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "reminder sound":
-                        taskError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        taskError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "reminder sound file":
-                        taskError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        taskError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "reminder time":
@@ -445,7 +445,7 @@ namespace LandaLio
                         }
                         break;
                     case "schedule + priority":
-                        taskError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        taskError.SetError("The " + field + " field is unsupported.", (int)ReturnCode.FieldUnsupported, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                     case "sensitivity":
@@ -513,7 +513,7 @@ namespace LandaLio
                         retVal = (theTask.TotalWork == null ? "" : theTask.TotalWork.ToString());
                         break;
                     default:
-                        taskError.SetError("No field found with the name " + field, -1022, "GetField");
+                        taskError.SetError("No field found with the name " + field, (int)ReturnCode.ObjectNotFound, "GetField");
                         retVal = "!!ERROR!!";
                         break;
                 }
@@ -633,7 +633,7 @@ namespace LandaLio
                         break;
 
                     default:
-                        taskError.SetError("Invalid Custom Field type specified", -4, "CreateCustomField");
+                        taskError.SetError("Invalid Custom Field type specified", (int)ReturnCode.InvalidParameter, "CreateCustomField");
                         break;
                 }
 
@@ -699,7 +699,7 @@ namespace LandaLio
                         break;
 
                     default:
-                        taskError.SetError("Invalid field type specified", -4, "SetCustomField");
+                        taskError.SetError("Invalid field type specified", (int)ReturnCode.InvalidParameter, "SetCustomField");
                         break;
                 }
 
