@@ -105,7 +105,7 @@ namespace LandaLio
         //Return value - true or false
         private bool HasOpenedRecord
         {
-            get { if (ExchRecord == null || (string)ExchRecordType == "") { return false; } return true; }
+            get { if (ExchRecord == null || ExchRecordType == "") { return false; } return true; }
         }
 
         //Checks to see if an Exchange folder is currently open
