@@ -244,6 +244,7 @@ namespace LandaLio
                         break;
                     case "size":
                         calError.SetError("The " + field + " field is read-only.", (int)ReturnCode.FieldROnly, "SetField");
+                        retVal = false;
                         break;
                     case "start":
                         evt.Start = Convert.ToDateTime(value);
@@ -533,8 +534,10 @@ namespace LandaLio
                 evt.Delete(deleteMode);
                 retVal = true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                if (e is ServiceResponseException && ((ServiceResponseException)e).ErrorCode == ServiceError.ErrorItemNotFound) return true;
+                calError.SetError("Error deleting event: " + e.Message, (int)ReturnCode.cse_OtherError, "DeleteByID");
                 return false;
             }
             return retVal;

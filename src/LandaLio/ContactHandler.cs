@@ -196,7 +196,7 @@ namespace LandaLio
                         }
                         break;
                     case "anniversary":
-                        cntct.WeddingAnniversary = DateTime.Parse(value);
+                        cntct.WeddingAnniversary = (value == "") ? (DateTime?)null : DateTime.Parse(value);
                         break;
                     case "assistant'sname":
                         cntct.AssistantName = value;
@@ -214,7 +214,7 @@ namespace LandaLio
                         }
                         break;
                     case "birthday":
-                        cntct.Birthday = DateTime.Parse(value);
+                        cntct.Birthday = (value == "") ? (DateTime?)null : DateTime.Parse(value);
                         break;
                     case "body":
                         cntct.Body = value;
@@ -637,7 +637,7 @@ namespace LandaLio
                         if (value != "")
                         {
                             ExtendedPropertyDefinition journalProp = new ExtendedPropertyDefinition(new Guid(PSETID_Address), 32805, MapiPropertyType.Boolean);
-                            if (value.Contains("T"))
+                            if (value.ToUpper().Contains("T"))
                                 cntct.SetExtendedProperty(journalProp, true);
                             else
                                 cntct.SetExtendedProperty(journalProp, false);
@@ -1812,8 +1812,10 @@ namespace LandaLio
                 cnt.Delete(deleteMode);
                 retVal = true;
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                if (e is ServiceResponseException && ((ServiceResponseException)e).ErrorCode == ServiceError.ErrorItemNotFound) return true;
+                contactError.SetError("Error deleting contact: " + e.Message, (int)ReturnCode.cse_OtherError, "DeleteByID");
                 return false;
             }
             return retVal;

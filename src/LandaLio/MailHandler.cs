@@ -1403,6 +1403,7 @@ namespace LandaLio
             }
             catch (Exception ex1)
             {
+                if (ex1 is ServiceResponseException && ((ServiceResponseException)ex1).ErrorCode == ServiceError.ErrorItemNotFound) return true;
                 this.mailError.SetError("Error deleting specific email: " + ex1.Message, (int)ReturnCode.cse_OtherError, ex1.Source);
                 return false;
             }
@@ -1504,10 +1505,12 @@ namespace LandaLio
 
                 // Write to disk
                 MimeContent mimeContent = msg.MimeContent;
-                FileStream fileStream = new FileStream(filePath, FileMode.Create);
-                fileStream.Write(mimeContent.Content, 0, mimeContent.Content.Length);
-                fileStream.Flush();
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream(filePath, FileMode.Create))
+                {
+                    fileStream.Write(mimeContent.Content, 0, mimeContent.Content.Length);
+                    fileStream.Flush();
+                    fileStream.Close();
+                }
             }
             catch (Exception ex1)
             {

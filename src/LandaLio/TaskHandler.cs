@@ -214,26 +214,26 @@ namespace LandaLio
                         }
                         break;
                     case "start date":
-                        theTask.StartDate = Convert.ToDateTime(value);
+                        theTask.StartDate = (value == "") ? (DateTime?)null : Convert.ToDateTime(value);
                         break;
                     case "status":
-                        if (value == "completed")
+                        if (value.ToLower() == "completed")
                         {
                             theTask.Status = TaskStatus.Completed;
                         }
-                        else if (value == "deferred")
+                        else if (value.ToLower() == "deferred")
                         {
                             theTask.Status = TaskStatus.Deferred;
                         }
-                        else if (value == "in progress")
+                        else if (value.ToLower() == "in progress")
                         {
                             theTask.Status = TaskStatus.InProgress;
                         }
-                        else if (value == "not started")
+                        else if (value.ToLower() == "not started")
                         {
                             theTask.Status = TaskStatus.NotStarted;
                         }
-                        else if (value == "waiting on others")
+                        else if (value.ToLower() == "waiting on others")
                         {
                             theTask.Status = TaskStatus.WaitingOnOthers;
                         }
@@ -555,6 +555,7 @@ namespace LandaLio
             }
             catch (Exception e)
             {
+                if (e is ServiceResponseException && ((ServiceResponseException)e).ErrorCode == ServiceError.ErrorItemNotFound) return true;
                 throw e;
             }
 

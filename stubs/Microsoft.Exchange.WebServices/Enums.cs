@@ -59,6 +59,9 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public enum ServiceResult { Success, Error }
 
+    //Why the server refused a request: the stand-in names only the missing item apart
+    public enum ServiceError { ErrorInvalidRequest, ErrorItemNotFound }
+
     public enum PhysicalAddressKey { Business, Home, Other }
 
     public enum PhysicalAddressIndex { None, BusinessAddress, HomeAddress, OtherAddress }
@@ -94,6 +97,8 @@ namespace Microsoft.Exchange.WebServices.Data
     //Thrown when the server refuses a request
     public class ServiceResponseException : Exception
     {
-        public ServiceResponseException(string message) : base(message) { }
+        public ServiceResponseException(string message, ServiceError errorCode = ServiceError.ErrorInvalidRequest) : base(message) { ErrorCode = errorCode; }
+
+        public ServiceError ErrorCode { get; private set; }
     }
 }

@@ -198,7 +198,7 @@ namespace Microsoft.Exchange.WebServices.Data
             folder = null;
             if (id == null || !itemFolders.TryGetValue(id.UniqueId, out folder))
             {
-                throw new ServiceResponseException("The specified object was not found in the store.");
+                throw new ServiceResponseException("The specified object was not found in the store.", ServiceError.ErrorItemNotFound);
             }
             return folder.Items.First(i => i.Id.UniqueId == id.UniqueId);
         }

@@ -46,6 +46,17 @@ namespace LandaLio.Tests
             ExchangeDirect again = ConnectTests.Connect(address);
             Assert.Equal("0", again.OpenRecord(id));
             Assert.Equal("Engineer", again.GetField("Job Title"));
+
+            //Dates of an opened contact clear with an empty value; a yes/no field takes any case
+            Assert.True(again.SetField("Birthday", "1980-05-01"));
+            Assert.True(again.SetField("Journal", "true"));
+            again.SaveRecord("");
+            Assert.True(again.SetField("Birthday", ""), again.GetLastError());
+            Assert.True(again.SetField("Anniversary", ""), again.GetLastError());
+            again.SaveRecord("");
+            Assert.Equal("0", again.OpenRecord(id));
+            Assert.Equal("", again.GetField("Birthday"));
+            Assert.Equal("True", again.GetField("Journal"));
         }
 
         [Fact]
@@ -80,6 +91,8 @@ namespace LandaLio.Tests
             Assert.Equal("Dept 7", reopened.GetField("Billing Information"));
             Assert.Equal("NonMeeting", reopened.GetField("Meeting Status"));
             Assert.Equal("Private", reopened.GetField("Sensitivity"));
+            Assert.False(reopened.SetField("Size", "10"));
+            Assert.Contains("CODE: -1096", reopened.GetLastError());
         }
 
         [Fact]
@@ -97,6 +110,8 @@ namespace LandaLio.Tests
             Assert.Equal("Sprint 3", reopened.GetField("Billing Information"));
             Assert.Equal(address, reopened.GetField("Owner"));
             Assert.Equal("Confidential", reopened.GetField("Sensitivity"));
+            Assert.True(reopened.SetField("Status", "Completed"), reopened.GetLastError());
+            Assert.True(reopened.SetField("Start Date", ""), reopened.GetLastError());
         }
 
         [Fact]
