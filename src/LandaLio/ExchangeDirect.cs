@@ -32,7 +32,7 @@ namespace LandaLio
         private NotesHandler notes;
 
         //Exchange service
-        private static ExchangeService service;
+        private ExchangeService service;
 
         //Last known error
         private EDError edError;
@@ -2679,6 +2679,8 @@ namespace LandaLio
                             ExchRecordType = "Journal";
                             break;
                         default:
+                            ((Item)ExchRecord).Load(new PropertySet(BasePropertySet.FirstClassProperties));
+                            ExchRecordType = "Mail";
                             break;
                     }
                     retstr = "0";

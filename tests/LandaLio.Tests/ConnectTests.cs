@@ -6,7 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using LandaLio;
 using Xunit;
 
-//ExchangeDirect's service is static: tests must not run side by side
+//The stand-in Exchange keeps one unguarded store: tests must not run side by side
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace LandaLio.Tests
@@ -49,6 +49,15 @@ namespace LandaLio.Tests
             ExchangeDirect refused = new ExchangeDirect();
             Assert.False(refused.Authenticate("user", "password", "", "EXAMPLE"));
             Assert.Contains("CODE: -15008", refused.GetLastError());
+
+            //A later connection as another user leaves this one in its own mailbox
+            string address = NewAddress("jane");
+            ExchangeDirect first = Connect(address);
+            Connect(NewAddress("john"));
+            SaveRecord(first, "Contact", "", "Last Name", "Smith");
+            ExchangeDirect again = Connect(address);
+            again.OpenFolder("/Contacts");
+            Assert.Equal(1, again.GetRecordCount());
         }
     
         //The HTTPS callback registered on connecting takes only a certificate that passed the machine's own validation

@@ -1,5 +1,6 @@
 using System;
 using LandaLio;
+using Microsoft.Exchange.WebServices.Data;
 using Xunit;
 
 namespace LandaLio.Tests
@@ -74,6 +75,15 @@ namespace LandaLio.Tests
             Assert.Matches("^[0-9A-F]{44}$", reopened.GetField("Conversation Index"));
             Assert.NotEqual("!!ERROR!!", reopened.OpenFolder("/Drafts"));
             Assert.Equal(1, reopened.GetRecordCount());
+
+            //A mail of a class not listed opens as a mail, also after a contact
+            ExchangeService owner = new ExchangeService();
+            owner.AutodiscoverUrl(address, url => true);
+            EmailMessage custom = new EmailMessage(owner) { Subject = "Form", ItemClass = "IPM.Note.Custom" };
+            custom.Save(WellKnownFolderName.Drafts);
+            ConnectTests.SaveRecord(reopened, "Contact", "", "Last Name", "Smith");
+            Assert.Equal("0", reopened.OpenRecord(custom.Id.UniqueId));
+            Assert.Equal("Form", reopened.GetField("Subject"));
         }
 
         [Fact]
