@@ -536,7 +536,7 @@ namespace LandaLio
             }
             catch (Exception e)
             {
-                if (e is ServiceResponseException && ((ServiceResponseException)e).ErrorCode == ServiceError.ErrorItemNotFound) return true;
+                if ((e as ServiceResponseException)?.ErrorCode == ServiceError.ErrorItemNotFound) return true;
                 calError.SetError("Error deleting event: " + e.Message, (int)ReturnCode.cse_OtherError, "DeleteByID");
                 return false;
             }

@@ -1814,7 +1814,7 @@ namespace LandaLio
             }
             catch (System.Exception e)
             {
-                if (e is ServiceResponseException && ((ServiceResponseException)e).ErrorCode == ServiceError.ErrorItemNotFound) return true;
+                if ((e as ServiceResponseException)?.ErrorCode == ServiceError.ErrorItemNotFound) return true;
                 contactError.SetError("Error deleting contact: " + e.Message, (int)ReturnCode.cse_OtherError, "DeleteByID");
                 return false;
             }

@@ -1403,7 +1403,7 @@ namespace LandaLio
             }
             catch (Exception ex1)
             {
-                if (ex1 is ServiceResponseException && ((ServiceResponseException)ex1).ErrorCode == ServiceError.ErrorItemNotFound) return true;
+                if ((ex1 as ServiceResponseException)?.ErrorCode == ServiceError.ErrorItemNotFound) return true;
                 this.mailError.SetError("Error deleting specific email: " + ex1.Message, (int)ReturnCode.cse_OtherError, ex1.Source);
                 return false;
             }

@@ -555,7 +555,7 @@ namespace LandaLio
             }
             catch (Exception e)
             {
-                if (e is ServiceResponseException && ((ServiceResponseException)e).ErrorCode == ServiceError.ErrorItemNotFound) return true;
+                if ((e as ServiceResponseException)?.ErrorCode == ServiceError.ErrorItemNotFound) return true;
                 throw e;
             }
 
